@@ -1,0 +1,184 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using DallaRia.Common;
+
+/// <summary>
+/// A tag memory block is a format byte, then a length, then that many value bytes. The length is
+/// one byte, or 0xFF followed by two big-endian bytes. For example, 300 is stored as FF 01 2C.
+/// </summary>
+sealed class RawNdefRecord : BaseObject
+{
+    private const byte BeginDataString = 0xFF;
+
+    public RawNdefRecord(RecordFormat format, byte[] payload)
+    {
+        Format = format;
+        Payload = payload;
+    }
+
+    public static IEnumerable<RawNdefRecord> ReadRecords(DeviceTagSession session, bool stopAfterNdefMessage = false)
+    {
+        byte[] length = null;
+        int blockSize;
+
+        // Device reads must cover whole tag blocks, so the read size has to divide evenly.
+        blockSize = session.ConnectedDevice.ReadBlockSize % session.BlockSize;
+        if (blockSize != 0)
+            throw new InvalidOperationException(string.Format("{0} must be a multiple of {1}", "ReadBlockSize", "BlockSize"));
+
+        var result = new List<RawNdefRecord>();
+        if (session.TagStream == null)
+        {
+            session.TagStream = new TagMemoryStream(session);
+        }
+        else
+        {
+            // The stream is reused between calls and rewound so each read starts at the beginning
+            // of tag memory.
+            session.TagStream.Position = 0;
+        }
+
+        var done = false;
+        while (!done)
+        {
+            int v = session.TagStream.ReadByte();
+            if (v == -1)
+                break;
+            var format = (RecordFormat)(byte)v;
+
+            switch (format)
+            {
+                // An Empty block is a single padding byte with no length field.
+                case RecordFormat.Empty:
+                    continue;
+
+                case RecordFormat.WellKnown:
+                case RecordFormat.Media:
+                case RecordFormat.AbsoluteUri:
+                case RecordFormat.Terminator:
+                    break;
+
+                // A Reserved byte ends parsing without reading a length.
+                case RecordFormat.Reserved:
+                    done = true;
+                    continue;
+
+                default:
+                    throw new System.IO.InvalidDataException(string.Format("Datatype '{0}', not supported", format));
+            }
+
+            int valueLength = session.TagStream.ReadByte();
+            if (valueLength == BeginDataString)
+            {
+                length = new byte[2];
+                session.TagStream.Read(length, 0, length.Length);
+                valueLength = (length[0] << 8) + length[1];
+            }
+            var value = new byte[valueLength];
+            session.TagStream.Read(value, 0, value.Length);
+            result.Add(new RawNdefRecord(format, value));
+            // An AbsoluteUri block stops reading only when stopAfterNdefMessage is true; otherwise
+            // parsing continues to the end of the stream or a Reserved byte.
+            if (format == RecordFormat.AbsoluteUri)
+                done = stopAfterNdefMessage;
+        }
+
+        return result.AsEnumerable();
+    }
+
+    /// <summary>
+    /// Serializes to just the format byte, since Reserved carries no length or payload.
+    /// </summary>
+    public static RawNdefRecord EmptyRecord { get { return new RawNdefRecord(RecordFormat.Reserved, null); } }
+
+    RecordFormat format;
+    public RecordFormat Format
+    {
+        get { return format; }
+        private set { format = value; }
+    }
+
+    byte[] payload;
+    public byte[] Payload
+    {
+        get { return payload; }
+        private set { this.payload = value; }
+    }
+
+    public byte[] Serialize()
+    {
+        var data = new List<byte>() { (byte)Format };
+        switch (Format)
+        {
+            case RecordFormat.Empty:
+            case RecordFormat.Reserved:
+                break;
+
+            case RecordFormat.WellKnown:
+            case RecordFormat.Media:
+                // WellKnown and Media values must be exactly 3 bytes.
+                if (Payload.Length != 3)
+                    throw new InvalidOperationException(string.Format("{0} length is invalid for format {1}", nameof(Payload), Format));
+                data.Add((byte)Payload.Length);
+                data.AddRange(Payload);
+                break;
+
+            case RecordFormat.AbsoluteUri:
+            case RecordFormat.Terminator:
+                if (Payload.Length < BeginDataString)
+                {
+                    data.Add((byte)Payload.Length);
+                }
+                else
+                {
+                    data.Add(BeginDataString);
+                    if (Payload.Length >= ushort.MaxValue)
+                        throw new InvalidOperationException(string.Format("{0} is too long", nameof(Payload)));
+                    else
+                        data.AddRange(NetworkBitConveter.GetBytes((ushort)Payload.Length));
+                }
+                data.AddRange(Payload);
+                break;
+
+            default:
+                throw new System.IO.InvalidDataException(string.Format("Datatype '{0}', not supported", Format));
+        }
+        return data.ToArray();
+    }
+
+    public override bool Equals(object obj)
+    {
+        // Equality uses Serialize, so comparing or hashing a record whose payload length is
+        // invalid for its format throws.
+        if (Equality.Type<RawNdefRecord>(this, obj) == false)
+            return false;
+        var other = obj as RawNdefRecord;
+        return Equality.Enumerable(this.Serialize(), other.Serialize());
+    }
+
+    public override int GetHashCode()
+    {
+        var binary = Serialize();
+        if (binary == null)
+            return base.GetHashCode();
+        unchecked
+        {
+            int hash = 17;
+            foreach (var b in binary)
+                hash = hash * 31 + b;
+            return hash;
+        }
+    }
+
+    public enum RecordFormat : byte
+    {
+        Empty = 0,
+        WellKnown = 1,
+        Media = 2,
+        AbsoluteUri = 3,
+        Terminator = 253,
+        Reserved = 254,
+    }
+}
