@@ -24,5 +24,13 @@ namespace DallaRia.Common
 		}
 
 		private static bool? _processExits;
+
+		/// <summary>
+		/// True while the code runs inside a designer rather than in the running program.
+		/// </summary>
+		public static bool IsDesigner()
+		{
+			return System.ComponentModel.LicenseManager.UsageMode == System.ComponentModel.LicenseUsageMode.Designtime;
+		}
 	}
 }

@@ -3,6 +3,7 @@ using DallaRia.Common.Errors;
 using Newtonsoft.Json;
 using System;
 using System.Linq;
+using DallaRia.Common.Properties;
 
 namespace DallaRia.Common.Licensing
 {

@@ -1,6 +1,7 @@
 using Babel.Licensing;
 using DallaRia.Common.Errors;
 using System;
+using DallaRia.Common.Properties;
 
 namespace DallaRia.Common.Licensing
 {

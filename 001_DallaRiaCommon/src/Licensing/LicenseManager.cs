@@ -1,6 +1,7 @@
 using Babel.Licensing;
 using System;
 using System.ComponentModel;
+using DallaRia.Common.Properties;
 
 namespace DallaRia.Common.Licensing
 {
@@ -78,7 +79,7 @@ namespace DallaRia.Common.Licensing
 		public void CheckHasLicense()
 		{
 			if(this.License==null)
-				throw new LicenseException(Resources.CANNOT_CHECK_FEATURE_LICENSE_IS_NULL, Resources.CANNOT_CHECK_FEATURE_LICENSE_IS_NULL_CAPTION);
+				throw new LicenseException(Resources.CANNOT_CHECK_FEATURE_LICENSE_IS_NULL_CAPTION, Resources.CANNOT_CHECK_FEATURE_LICENSE_IS_NULL);
 		}
 
 		/// <summary>

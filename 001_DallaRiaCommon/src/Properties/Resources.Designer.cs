@@ -146,5 +146,59 @@ namespace DallaRia.Common.Properties
                 return ResourceManager.GetString("WORD_WARNING", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The license does not include the feature &quot;{0}&quot;..
+        /// </summary>
+        public static string LICENSE_FEATURE_NOT_FOUND {
+            get {
+                return ResourceManager.GetString("LICENSE_FEATURE_NOT_FOUND", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to License error.
+        /// </summary>
+        public static string LICENSEEXCEPTION_TITLE {
+            get {
+                return ResourceManager.GetString("LICENSEEXCEPTION_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to License error: .
+        /// </summary>
+        public static string LICENSEEXCEPTION_MESSAGE_PREFIX {
+            get {
+                return ResourceManager.GetString("LICENSEEXCEPTION_MESSAGE_PREFIX", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unable to check a feature because no license has been validated..
+        /// </summary>
+        public static string CANNOT_CHECK_FEATURE_LICENSE_IS_NULL {
+            get {
+                return ResourceManager.GetString("CANNOT_CHECK_FEATURE_LICENSE_IS_NULL", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No license.
+        /// </summary>
+        public static string CANNOT_CHECK_FEATURE_LICENSE_IS_NULL_CAPTION {
+            get {
+                return ResourceManager.GetString("CANNOT_CHECK_FEATURE_LICENSE_IS_NULL_CAPTION", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unexpected token {0} when reading a byte array..
+        /// </summary>
+        public static string BYTE_ARRAY__ERROR_READING {
+            get {
+                return ResourceManager.GetString("BYTE_ARRAY__ERROR_READING", resourceCulture);
+            }
+        }
     }
 }

@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using System;
+using DallaRia.Common.Properties;
 
 namespace DallaRia.Common.Serialization
 {

@@ -123,7 +123,7 @@ namespace DallaRia.Common.Serialization
         var warningEvents = errors.Where(e => e.Severity == XmlSeverityType.Warning).ToList();
         if (errorEvents.Count > 0)
         {
-          message += "WARNING: These warnings might indicate the reason for invalid xml" + System.Environment.NewLine;
+          message += "ERROR: The following conditions make the theme invalid and are NOT recoverable" + System.Environment.NewLine;
           errorEvents.ForEach(e => message += e.Message + System.Environment.NewLine);
         }
         if (warningEvents.Count > 0)
@@ -132,7 +132,7 @@ namespace DallaRia.Common.Serialization
           {
             message += System.Environment.NewLine;
           }
-          message += "ERROR: The following conditions make the theme invalid and are NOT recoverable" + System.Environment.NewLine;
+          message += "WARNING: These warnings might indicate the reason for invalid xml" + System.Environment.NewLine;
           warningEvents.ForEach(e => message += e.Message + System.Environment.NewLine);
         }
         throw new ArgumentException(message);
