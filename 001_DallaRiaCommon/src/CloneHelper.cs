@@ -21,7 +21,7 @@ namespace DallaRia.Common
 		
 		public static T Clone<T>(T obj)
 		{
-    		return (T)Clone(obj);
+    		return (T)Clone((object)obj);
     	}
 		
 		
