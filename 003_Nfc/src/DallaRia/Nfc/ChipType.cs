@@ -13,7 +13,7 @@ namespace DallaRia.Nfc
         /// <summary>
         /// An unrecognized chip type.
         /// </summary>
-        [LocalizedDescription("WORD_UNKNOWN", typeof(Resources))]
+        [LocalizedDescription("WORD_UNKNOWN", typeof(Common.Properties.Resources))]
         [EnumMember(Value = "UNKNOWN")]
         Unknown = 0,
 

@@ -100,8 +100,8 @@ namespace DallaRia.Nfc
 
         internal static void ValidateLicense()
         {
-            LicenseManager.Instance.Validate();
-            LicenseManager.Instance.CheckHasFeature("Nfc");
+            DallaRia.Common.Licensing.LicenseManager.Instance.Validate();
+            DallaRia.Common.Licensing.LicenseManager.Instance.CheckHasFeature("Nfc");
         }
     }
 

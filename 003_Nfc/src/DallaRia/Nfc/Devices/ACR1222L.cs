@@ -12,8 +12,8 @@ namespace DallaRia.Nfc.Devices
     {
         internal static string[] ReaderNames = { ResourceStrings.GetCachedString(33180) };
 
-        public override DeviceType DeviceType => DeviceType.WirelessTerminalRFIDReader;
-        public override Manufacturer Manufacturer => Manufacturer.ADVANCE;
+        public override DeviceType DeviceType => DeviceType.Acr1222L;
+        public override Manufacturer Manufacturer => Manufacturer.Acs;
         internal override string Model => ResourceStrings.GetCachedString(33169);
 
         internal ACR1222L(string readerName, string serialPortName) : base(readerName, serialPortName)

@@ -11,10 +11,10 @@ namespace DallaRia.Nfc.Devices
     public sealed class ACR1251 : PcscDevice
     {
         public override DeviceType DeviceType
-            => DeviceType.ACS_ACR1251;
+            => DeviceType.Acr1251;
 
         public override Manufacturer Manufacturer
-            => Manufacturer.ACS;
+            => Manufacturer.Acs;
 
         [Flags]
         public enum LedBuzzerBehaviors : byte

@@ -29,9 +29,9 @@ namespace DallaRia.Nfc.Devices
 
         #region Properties
 
-        public override DeviceType DeviceType => DeviceType.Picc;
+        public override DeviceType DeviceType => DeviceType.Acr1252;
 
-        public override Manufacturer Manufacturer => Manufacturer.AdvancedCardSystemsLtd;
+        public override Manufacturer Manufacturer => Manufacturer.Acs;
 
         internal override string Model => ResourceStrings.GetCachedString(36603);
 

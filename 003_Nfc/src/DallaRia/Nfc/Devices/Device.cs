@@ -9,6 +9,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using DallaRia.Common;
 using DallaRia.Common.Errors;
+using DallaRia.Nfc.Resources;
 using Newtonsoft.Json;
 
 namespace DallaRia.Nfc.Devices
@@ -232,11 +233,11 @@ namespace DallaRia.Nfc.Devices
             // A pattern of this profile already matched, so a serial is always returned here. It
             // is empty if the named serial group took no part in the match.
             string id = ExtractSerial(name, type.Item1);
-            // Only public instance constructors are bound, so each reader type needs a public
+            // Public and internal instance constructors are bound, so each reader type needs a
             // constructor taking (string name, string id).
             var instance =
                 Activator.CreateInstance(type.Item2,
-                    BindingFlags.Public | BindingFlags.Instance | BindingFlags.CreateInstance, null,
+                    BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.CreateInstance, null,
                     new object[] { name, id }, null) as Device;
 
             // Init runs after the constructor chain completes, so overrides see a fully built

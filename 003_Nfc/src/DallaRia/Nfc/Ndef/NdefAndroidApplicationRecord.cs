@@ -41,7 +41,7 @@ namespace DallaRia.Nfc.Ndef
         }
 
         /// <summary>
-        /// Decodes the payload as UTF-8, the same encoding SerializeRecord writes, so a package
+        /// Decodes the payload as UTF-8, the same encoding EncodeBytes writes, so a package
         /// name round-trips unchanged.
         /// </summary>
         internal NdefAndroidApplicationRecord(byte[] payload)
@@ -64,12 +64,12 @@ namespace DallaRia.Nfc.Ndef
             return Package;
         }
 
-        internal override byte[] SerializeRecord()
+        internal override byte[] EncodeBytes()
         {
-            // Payload is rebuilt from Package on every serialization before the base call, so it
+            // Payload is rebuilt from Package on every encoding before the base call, so it
             // always matches the current package.
             Payload = Encoding.UTF8.GetBytes(Package);
-            return base.SerializeRecord();
+            return base.EncodeBytes();
         }
 
     }

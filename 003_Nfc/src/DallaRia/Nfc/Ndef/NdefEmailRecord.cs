@@ -74,8 +74,8 @@ namespace DallaRia.Nfc.Ndef
         {
             return new EmailRecord(
                 GetUriParameter(Uri.ToString(), "mailto"),
-                GetUriParameter(Uri.ToString(), "body"),
-                GetUriParameter(Uri.ToString(), "subject")
+                GetUriParameter(Uri.ToString(), "subject"),
+                GetUriParameter(Uri.ToString(), "body")
             );
         }
 

@@ -17,7 +17,7 @@ namespace DallaRia.Nfc.Ndef
         /// <summary>
         /// Gets the type name format.
         /// </summary>
-        public override TypeNameFormat Tnf => TypeNameFormat.External;
+        public override TypeNameFormat Tnf => TypeNameFormat.ExternalType;
 
         /// <summary>
         /// Only the Android application type is recognised. The identifier bytes are read as ASCII
@@ -33,7 +33,7 @@ namespace DallaRia.Nfc.Ndef
 
             var id = Encoding.ASCII.GetString(identifier);
 
-            if (id == NdefAndroidApplicationRecord.TypeName)
+            if (id == NdefAndroidApplicationRecord.AndroidPackageType)
             {
                 return new NdefAndroidApplicationRecord(payload);
             }
@@ -41,13 +41,13 @@ namespace DallaRia.Nfc.Ndef
             throw new NotSupportedException(string.Format(Strings.ExternalTypeNotSupported, id));
         }
 
-        internal override byte[] SerializeRecord()
+        internal override byte[] EncodeBytes()
         {
-            // Type is reset from ExternalType before the base serialization runs, so the written
+            // Type is reset from ExternalType before the base encoding runs, so the written
             // type always matches the subclass.
             Type = Encoding.UTF8.GetBytes(ExternalType);
 
-            return base.SerializeRecord();
+            return base.EncodeBytes();
         }
     }
 }

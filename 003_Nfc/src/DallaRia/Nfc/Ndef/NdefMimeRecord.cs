@@ -15,7 +15,7 @@ namespace DallaRia.Nfc.Ndef
         /// <summary>
         /// Gets the memime type format.
         /// </summary>
-        public override TypeNameFormat Tnf => TypeNameFormat.Mime;
+        public override TypeNameFormat Tnf => TypeNameFormat.MimeMedia;
 
         internal NdefMimeRecord(string type)
             : base(type)

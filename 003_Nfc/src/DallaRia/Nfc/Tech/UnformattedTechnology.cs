@@ -39,7 +39,7 @@ namespace DallaRia.Nfc.Tech
         /// <returns>The data read from the tag.</returns>
         public byte[] ReadTagData()
         {
-            return Driver.ReadTag(new int?(Driver.TagInfo.MemorySize), false);
+            return Driver.ReadData(new int?(Driver.CurrentTag.MemorySize), false);
         }
 
         /// <summary>
@@ -51,12 +51,12 @@ namespace DallaRia.Nfc.Tech
         public byte[] ReadTagData(int size)
         {
             // Zero and exactly MemorySize are both accepted.
-            if (size > Driver.TagInfo.MemorySize || size < 0)
+            if (size > Driver.CurrentTag.MemorySize || size < 0)
                 throw new System.ArgumentException(ResourceStrings.GetCachedString(34391));
 
             // Unlike the whole-memory read, the second argument here comes from Bits.Get(2) rather
             // than being fixed to false.
-            return Driver.ReadTag(new int?(size), Bits.Get(2) != 0);
+            return Driver.ReadData(new int?(size), Bits.Get(2) != 0);
         }
 
         /// <summary>
@@ -68,23 +68,23 @@ namespace DallaRia.Nfc.Tech
         {
             // The lock check runs before the size check, so a locked tag throws
             // InvalidOperationException even for oversized data.
-            if (Driver.TagInfo.Locked)
+            if (Driver.CurrentTag.Locked)
                 throw new System.InvalidOperationException(ResourceStrings.GetCachedString(34394));
 
-            if (data.Length > Driver.TagInfo.MemorySize)
+            if (data.Length > Driver.CurrentTag.MemorySize)
                 throw new System.ArgumentException(ResourceStrings.GetCachedString(34731));
 
             // Padding happens only when clear is set and data is shorter than memory, so stale
             // bytes past the data get zeroed. For example, with 100 bytes of memory and 10 of
             // data, 100 bytes are written and the last 90 are zero.
-            if (clear && data.Length < Driver.TagInfo.MemorySize)
+            if (clear && data.Length < Driver.CurrentTag.MemorySize)
             {
-                var padded = new byte[Driver.TagInfo.MemorySize];
+                var padded = new byte[Driver.CurrentTag.MemorySize];
                 data.CopyTo(padded, 0);
                 data = padded;
             }
 
-            Driver.WriteTag(data);
+            Driver.WriteBlock(data);
         }
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace DallaRia.Nfc.Tech
         public override void Lock()
         {
             // This cannot be undone.
-            Driver.LockTag(false);
+            Driver.LockCore(false);
         }
     }
 }
