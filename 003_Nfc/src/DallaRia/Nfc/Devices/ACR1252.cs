@@ -152,7 +152,7 @@ namespace DallaRia.Nfc.Devices
             PiccPollInterval1000Ms = 32,
 
             [EnumMember(Value = "PICC_POLL_INTERVAL_2500MS")]
-            PiccPollInterval2500Ms = 24,
+            PiccPollInterval2500Ms = 48,
 
             [EnumMember(Value = "RFU_6")]
             Rfu6 = 64,
