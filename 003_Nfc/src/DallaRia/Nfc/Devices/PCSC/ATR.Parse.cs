@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using DallaRia.Common;
 using DallaRia.Nfc.TagTech;
 
@@ -12,6 +13,20 @@ namespace DallaRia.Nfc.Devices.PCSC
 		private static readonly byte[] PcscRid = { 0xA0, 0x00, 0x00, 0x03, 0x06 };
 
 		/// <summary>
+		/// The PC/SC card-name codes of the cards CardName knows, with their tag technology.
+		/// </summary>
+		private static readonly Dictionary<int, (CardName Name, TagTechnology Technology)> Cards = new Dictionary<int, (CardName, TagTechnology)>
+		{
+			[0x0001] = (CardName.MifareStandard1K, TagTechnology.Mifare),
+			[0x0002] = (CardName.MifareStandard4K, TagTechnology.Mifare),
+			[0x0003] = (CardName.MifareUltralight, TagTechnology.Type2),
+			[0x0014] = (CardName.IcodeSli, TagTechnology.Icode),
+			[0x0026] = (CardName.MifareMini, TagTechnology.Mifare),
+			[0x002F] = (CardName.Topaz, TagTechnology.Type1),
+			[0x003A] = (CardName.MifareUltralightC, TagTechnology.Type2),
+		};
+
+		/// <summary>
 		/// Keeps the bytes and reads a PC/SC contactless storage-card ATR: 3B 8F 80 01 80 4F 0C, the
 		/// RID, the standard byte, the two card-name bytes (13 and 14), four RFU bytes and the check
 		/// byte. Any other ATR, or none, leaves TagTechnology and CardName Unknown.
@@ -20,41 +35,11 @@ namespace DallaRia.Nfc.Devices.PCSC
 		{
 			Value = value;
 
-			if (value == null || value.Length < 15 || !value.ContainsBytes(PcscRid, 7))
+			if (value != null && value.Length >= 15 && value.ContainsBytes(PcscRid, 7)
+				&& Cards.TryGetValue((value[13] << 8) | value[14], out var card))
 			{
-				return;
-			}
-
-			switch ((value[13] << 8) | value[14])
-			{
-				case 0x0001:
-					CardName = CardName.MifareStandard1K;
-					TagTechnology = TagTechnology.Mifare;
-					break;
-				case 0x0002:
-					CardName = CardName.MifareStandard4K;
-					TagTechnology = TagTechnology.Mifare;
-					break;
-				case 0x0003:
-					CardName = CardName.MifareUltralight;
-					TagTechnology = TagTechnology.Type2;
-					break;
-				case 0x0014:
-					CardName = CardName.IcodeSli;
-					TagTechnology = TagTechnology.Icode;
-					break;
-				case 0x0026:
-					CardName = CardName.MifareMini;
-					TagTechnology = TagTechnology.Mifare;
-					break;
-				case 0x002F:
-					CardName = CardName.Topaz;
-					TagTechnology = TagTechnology.Type1;
-					break;
-				case 0x003A:
-					CardName = CardName.MifareUltralightC;
-					TagTechnology = TagTechnology.Type2;
-					break;
+				CardName = card.Name;
+				TagTechnology = card.Technology;
 			}
 		}
 	}
