@@ -188,9 +188,10 @@ namespace Thought.vCards
                     PostalCode = Join(adr.Value.PostalCode),
                     Country = Join(adr.Value.Country)
                 };
-                if (adr.Parameters.PropertyClass.HasValue && adr.Parameters.PropertyClass.Value.HasFlag(PCl.Home))
+                int classes = ToClasses(adr.Parameters.PropertyClass);
+                if ((classes & 1) != 0)
                     address.AddressType.Add(vCardDeliveryAddressTypes.Home);
-                if (adr.Parameters.PropertyClass.HasValue && adr.Parameters.PropertyClass.Value.HasFlag(PCl.Work))
+                if ((classes & 2) != 0)
                     address.AddressType.Add(vCardDeliveryAddressTypes.Work);
                 DeliveryAddresses.Add(address);
             }
