@@ -81,6 +81,7 @@ namespace DallaRia.Tests
             Assert.NotEmpty(errors);
             var ns = Assert.Throws<ArgumentException>(() => XmlHelper.ValidateXmlWithSchema("<a xmlns='urn:other'/>", Schema));
             Assert.Contains("urn:other", ns.Message);
+            XmlHelper.ValidateXmlWithSchema("<b>1</b>", "<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema'><xs:element name='b' type='xs:int'/></xs:schema>");
         }
 
         [Fact]
@@ -95,6 +96,9 @@ namespace DallaRia.Tests
             Assert.Same(settings, copy.Settings);
             Assert.Null(CloneHelper.Clone(null));
             Assert.Null(CloneHelper.FromBinary(new byte[0]));
+            Assert.IsType<DisposableBaseObject>(new DisposableBaseObject().Clone());
+            var error = (Error)new Error(new AppException(Severity.Severe, "Cap", "outer", new IOException("disk"))).Clone();
+            Assert.Equal(("Cap", Severity.Severe, "outer", "disk"), (error.Caption, error.Severity, error.Message, error.InnerError.Message));
         }
 
         [Fact]
@@ -161,7 +165,7 @@ namespace DallaRia.Tests
             Assert.Equal("ACR", " ACR\0\0".TrimNull());
             Assert.Null(((string)null).TrimNull());
             Assert.Equal(new byte[] { 0x0A, 0xFF }, StringHelper.FromHexString("0A FF"));
-            Assert.Null(StringHelper.FromHexString(""));
+            Assert.Null(StringHelper.FromHexString(null));
         }
     }
 
@@ -178,8 +182,8 @@ namespace DallaRia.Tests
         public void Descriptions()
         {
             Assert.Equal("Plain text", Described.Plain.GetDescription(false));
-            Assert.Equal("Plain", Described.Plain.GetDescription());
-            Assert.Equal("Warning", Described.Localized.GetDescription(false));
+            Assert.Equal("Plain text", Described.Plain.GetDescription());
+            Assert.Equal("Warning", Described.Localized.GetDescription());
             Assert.Equal("Bare", Described.Bare.GetDescription(false));
             Assert.Equal("Crash", Severity.Crash.GetName());
         }

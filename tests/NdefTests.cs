@@ -119,7 +119,7 @@ namespace DallaRia.Tests
         public void ChipAndManufacturerNames()
         {
             Assert.Equal("NXP NTAG213", ChipType.NTAG213.GetDescription(false));
-            Assert.Equal("NTAG213", ChipType.NTAG213.GetDescription());
+            Assert.Equal("NXP NTAG213", ChipType.NTAG213.GetDescription());
             Assert.Equal("Unknown", ChipType.Unknown.GetDescription(false));
             Assert.Equal("Advanced Card Systems", EnumHelper.GetDescription(Manufacturer.Acs, false));
             Assert.Equal("Unknown", EnumHelper.GetDescription(Manufacturer.Unknown, false));

@@ -11,6 +11,7 @@ namespace DallaRia.Common
 	/// <summary>
 	/// An object that has been implemented to be disposable
 	/// </summary>
+	[Serializable]
 	public class DisposableBaseObject : BaseObject, IDisposable
 	{
 		/// <summary>

@@ -7,9 +7,9 @@ namespace DallaRia.Common
 	public static class EnumHelper
 	{
 		/// <summary>
-		/// With localize true, only a LocalizedDescriptionAttribute supplies text. A plain
-		/// DescriptionAttribute then falls back to the member name. With localize false, the plain
-		/// Description text is returned.
+		/// With localize true, the Description text is returned, looked up in the current culture for
+		/// a LocalizedDescriptionAttribute. With localize false, a LocalizedDescriptionAttribute
+		/// gives its neutral-language text and a plain DescriptionAttribute its own text.
 		/// </summary>
 		public static string GetDescription(this Enum e, bool localize = true)
 		{
@@ -17,7 +17,7 @@ namespace DallaRia.Common
 
 			if (descAttr != null)
 			{
-				if (!localize)
+				if (localize)
 				{
 					return descAttr.Description;
 				}
@@ -29,7 +29,7 @@ namespace DallaRia.Common
 					return locDescAttr.NeutralLanguageDescription;
 				}
 
-				return e.ToString();
+				return descAttr.Description;
 			}
 
 			return e.ToString();

@@ -15,12 +15,12 @@ namespace DallaRia.Common
 
 
 		/// <summary>
-		/// The reverse of PrimitiveHelper.ToHexString: "0AFF" and "0A FF" give 0A FF. Null or empty
-		/// text gives null.
+		/// The reverse of PrimitiveHelper.ToHexString: "0AFF" and "0A FF" give 0A FF. Null gives
+		/// null, and empty text an empty array.
 		/// </summary>
 		public static byte[] FromHexString(string hex)
 		{
-			if (string.IsNullOrEmpty(hex))
+			if (hex == null)
 				return null;
 
 			return Convert.FromHexString(hex.Replace(" ", ""));

@@ -1,10 +1,12 @@
 using DallaRia.Common.Globalization;
 using System;
 using System.Linq;
+using System.Runtime.Serialization;
 
 namespace DallaRia.Common.Errors
 {
     /// <summary>Application exception.</summary>
+    [Serializable]
     public class AppException : ApplicationException
     {
         #region · Fields ·
@@ -44,6 +46,30 @@ namespace DallaRia.Common.Errors
             // This replaces the HResult set by ApplicationException. A wrapped exception's HResult
             // is never copied, so the code is 0 unless one is passed.
             this.HResult = hResult;
+        }
+
+        /// <summary>Restores a serialized application exception, such as a clone, with its caption and severity.</summary>
+        /// <param name="info">Serialized data.</param>
+        /// <param name="context">Serialization context.</param>
+        protected AppException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+            this.Caption = info.GetString(nameof(Caption));
+            this.Severity = (Severity)info.GetInt32(nameof(Severity));
+        }
+
+        #endregion
+
+        #region · Methods ·
+
+        /// <summary>Adds the caption and severity to the serialized exception data.</summary>
+        /// <param name="info">Serialized data.</param>
+        /// <param name="context">Serialization context.</param>
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue(nameof(Caption), this.Caption);
+            info.AddValue(nameof(Severity), (int)this.Severity);
         }
 
         #endregion

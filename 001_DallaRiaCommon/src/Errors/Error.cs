@@ -3,6 +3,7 @@ using System;
 namespace DallaRia.Common.Errors
 {
     /// <summary>Error with stack trace.</summary>
+    [Serializable]
     public class Error : BaseObject
     {
         #region · Fields ·

@@ -37,7 +37,8 @@ namespace DallaRia.Common.Serialization
 				writer.WriteNull();
 				return;
 			}
-			string hexString=PrimitiveHelper.ToHexString((byte[])value);
+			// ToHexString gives null for an empty array, which is written as "" so it reads back empty.
+			string hexString=PrimitiveHelper.ToHexString((byte[])value) ?? string.Empty;
 			writer.WriteValue(hexString);
 		}
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
@@ -8,8 +9,8 @@ using Newtonsoft.Json.Converters;
 namespace DallaRia.Common.Serialization
 {
   /// <summary>
-  /// Static helpers that write JSON with sorted, lowercase underscore property names and read JSON
-  /// with caller-supplied or plain settings.
+  /// Static helpers that write JSON with sorted, lowercase underscore property names and read it
+  /// back, with caller-supplied settings or those same defaults.
   /// </summary>
   public static class JsonHelper
   {
@@ -97,9 +98,8 @@ namespace DallaRia.Common.Serialization
     {
       if (jsonSerializerSettings == null)
       {
-        // Without settings, reading uses plain Newtonsoft settings, not the defaults that ToJson
-        // writes with.
-        jsonSerializerSettings = new JsonSerializerSettings();
+        // Without settings, reading uses the same defaults that ToJson writes with.
+        jsonSerializerSettings = defaultJsonSerializerSettings;
       }
       if (string.IsNullOrEmpty(json))
       {
@@ -114,7 +114,7 @@ namespace DallaRia.Common.Serialization
       {
         return null;
       }
-      return JsonConvert.DeserializeObject(json, type, jsonSerializerSettings);
+      return JsonConvert.DeserializeObject(json, type, jsonSerializerSettings ?? defaultJsonSerializerSettings);
 
     }
 
@@ -145,7 +145,7 @@ namespace DallaRia.Common.Serialization
     #region Variables
 
     static readonly JsonSerializerSettings defaultJsonSerializerSettings;
-    static Dictionary<string, string> jsonPropertyNames = new Dictionary<string, string>();
+    static ConcurrentDictionary<string, string> jsonPropertyNames = new ConcurrentDictionary<string, string>();
 
     #endregion
   }

@@ -23,9 +23,9 @@ namespace DallaRia.Common.Serialization
     private static XmlSerializer GetCachedSerializer(Type type)
     {
       XmlSerializer serializer = null;
-      if (!cachedSerializers.TryGetValue(type, out serializer))
+      lock (cachedSerializersLock)
       {
-        lock (cachedSerializersLock)
+        if (!cachedSerializers.TryGetValue(type, out serializer))
         {
           serializer = new XmlSerializer(type);
           cachedSerializers[type] = serializer;
@@ -95,7 +95,8 @@ namespace DallaRia.Common.Serialization
       {
         var xmlSchema = XmlSchema.Read(XmlReader.Create(sr), null);
         schemaSet.Add(xmlSchema);
-        string schemaNs = xmlSchema.TargetNamespace;
+        // A schema without a targetNamespace matches a root element in no namespace ("").
+        string schemaNs = xmlSchema.TargetNamespace ?? string.Empty;
         XDocument xdoc = XDocument.Parse(xml);
         string xmlNs = xdoc.Root.Name.NamespaceName;
         // A root namespace that differs from the schema's target namespace throws right away and

@@ -71,13 +71,17 @@ namespace DallaRia.Common.Web {
             // fetched yet. Passing useCached false always refetches.
             if (_publicIP == StringTable.LookupString(36527) || !useCached) {
                 try {
-                    var text = await WebHelper.HttpGetContent("https://api.ipify.org/?format=json", TimeSpan.FromSeconds(3));
+                    var text = await WebHelper.HttpGetContent("https://api.ipify.org/?format=json", TimeSpan.FromSeconds(3)).ConfigureAwait(false);
                     // An empty result also covers the null returned for a non-success status. The
                     // throw only routes it to the catch.
                     if (string.IsNullOrEmpty(text)) throw new ArgumentNullException("Could not get public IP from server!");
                     var j = JObject.Parse(text);
                     _publicIP = j["ip"].ToString();
-                } catch (Exception) { _publicIP = null; }
+                } catch (Exception) {
+                    // Back to "not fetched", so the next cached call tries again.
+                    _publicIP = StringTable.LookupString(36527);
+                    return null;
+                }
             }
             return _publicIP;
         }

@@ -14,7 +14,7 @@ namespace DallaRia.Common.Google.Analytics
 	public sealed class MeasurementProtocol
 	{
 		#region Fields
-		private static readonly Random random = new Random();
+		private static readonly Random random = Random.Shared;
 
 		private string trackingId;
 		private Guid clientId;
