@@ -23,6 +23,7 @@ namespace DallaRia.Tests
             var hi = new NdefTextRecord("Hi", "en", NdefTextRecord.TextEncoding.UTF8);
             Assert.Equal("D1 01 05 54 02 65 6E 48 69", hi.EncodeBytes().ToHexString(true));
             Assert.Equal(hi, RoundTrip<NdefTextRecord>(hi));
+            Assert.Equal(hi.GetHashCode(), RoundTrip<NdefTextRecord>(hi).GetHashCode());
 
             var utf16 = new NdefTextRecord("Grüß", null, NdefTextRecord.TextEncoding.UTF16);
             Assert.Equal("D1 01 09 54 80 47 00 72 00", utf16.EncodeBytes().ToHexString(true).Substring(0, 26));
@@ -69,6 +70,8 @@ namespace DallaRia.Tests
             Assert.Equal(0xD2, mime.EncodeBytes()[0]);
             Assert.Equal(mime, RoundTrip<NdefMimeRecord>(mime));
             Assert.Equal("text/plain", RoundTrip<NdefMimeRecord>(mime).Type);
+            Assert.Equal(mime.GetHashCode(), RoundTrip<NdefMimeRecord>(mime).GetHashCode());
+            Assert.Equal("text/plain", NdefMimeRecord.ParseMimeRecord(null, Encoding.ASCII.GetBytes("text/plain"), null).Type);
 
             var card = Encoding.UTF8.GetBytes("BEGIN:VCARD\r\nEND:VCARD\r\n");
             Assert.Equal(card, RoundTrip<NdefVcardRecord>(new NdefMimeRecord("text/VCard", card)).Payload);
@@ -76,6 +79,8 @@ namespace DallaRia.Tests
             var app = new NdefAndroidApplicationRecord("com.example.app");
             Assert.Equal(0xD4, app.EncodeBytes()[0]);
             Assert.Equal("com.example.app", RoundTrip<NdefAndroidApplicationRecord>(app).Package);
+            var aar = NdefExternalRecord.FromRawRecord(null, Encoding.ASCII.GetBytes("android.com:pkg"), Encoding.UTF8.GetBytes("com.example.app"));
+            Assert.Equal("com.example.app", Assert.IsType<NdefAndroidApplicationRecord>(aar).Package);
             Assert.Equal("com.example.app", app.ToAndroidApplicationRecord().Package);
             Assert.Throws<NotSupportedException>(() => NdefRecord.DecodeBytes(new byte[] { 0xD4, 0x03, 0x00, 0x61, 0x3A, 0x62 }));
         }

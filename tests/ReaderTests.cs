@@ -36,6 +36,7 @@ namespace DallaRia.Tests
 
             Assert.Equal("3B 8F 80 01", ultralight.ToString().Substring(0, 11));
             Assert.Equal(ultralight, new ATR((byte[])Ultralight.Clone()));
+            Assert.Equal(ultralight.GetHashCode(), new ATR((byte[])Ultralight.Clone()).GetHashCode());
             Assert.NotEqual(ultralight, new ATR(classic));
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.CodeDom.Compiler;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -481,7 +482,7 @@ namespace DallaRia.Nfc.TagTech
                 return base.GetHashCode();
             }
 
-            return Value.GetHashCode();
+            return StructuralComparisons.StructuralEqualityComparer.GetHashCode(Value);
         }
 
         public override bool Equals(object obj)

@@ -20,18 +20,18 @@ namespace DallaRia.Nfc.Ndef
         public override TypeNameFormat Tnf => TypeNameFormat.ExternalType;
 
         /// <summary>
-        /// Only the Android application type is recognised. The identifier bytes are read as ASCII
-        /// and compared with its type name. Any other name throws NotSupportedException, and a
-        /// missing identifier throws ArgumentException.
+        /// Only the Android application type is recognised. The type bytes are read as ASCII and
+        /// compared with its type name; the record's identifier plays no part. Any other name
+        /// throws NotSupportedException, and a missing type throws ArgumentException.
         /// </summary>
         internal static NdefExternalRecord FromRawRecord(byte[] identifier, byte[] type, byte[] payload)
         {
-            if (identifier == null || identifier.Length == 0)
+            if (type == null || type.Length == 0)
             {
                 throw new ArgumentException(Strings.IdentifierRequired);
             }
 
-            var id = Encoding.ASCII.GetString(identifier);
+            var id = Encoding.ASCII.GetString(type);
 
             if (id == NdefAndroidApplicationRecord.AndroidPackageType)
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Linq;
 using System.Text;
 
@@ -36,17 +37,18 @@ namespace DallaRia.Nfc.Ndef
         }
 
         /// <summary>
-        /// The identifier bytes hold the MIME type, read as ASCII. A vCard type gets its own class.
-        /// Anything else becomes a plain NdefMimeRecord that keeps the original casing.
+        /// The type bytes hold the MIME type, read as ASCII; the record's identifier plays no part. A
+        /// vCard type gets its own class. Anything else becomes a plain NdefMimeRecord that keeps
+        /// the original casing.
         /// </summary>
         internal static NdefMimeRecord ParseMimeRecord(byte[] identifier, byte[] type, byte[] payload)
         {
-            if (identifier == null || identifier.Length == 0)
+            if (type == null || type.Length == 0)
             {
                 throw new ArgumentException(Strings.IdentifierRequired);
             }
 
-            var mimeType = Encoding.ASCII.GetString(identifier);
+            var mimeType = Encoding.ASCII.GetString(type);
 
             switch (mimeType.ToLower())
             {
@@ -85,7 +87,7 @@ namespace DallaRia.Nfc.Ndef
         {
             var hash = EncodeBytes();
 
-            return hash == null ? base.GetHashCode() : hash.GetHashCode();
+            return hash == null ? base.GetHashCode() : StructuralComparisons.StructuralEqualityComparer.GetHashCode(hash);
         }
 
         /// <summary>Returns a <see cref="string" /> that represents this instance.</summary>

@@ -98,12 +98,11 @@ namespace DallaRia.Nfc.Ndef
                 case TypeNameFormat.WellKnown:
                     return NdefWellKnownRecord.ParseRecord(type, id, payload);
 
-                // The MIME type and the external type name are the record's type field.
                 case TypeNameFormat.MimeMedia:
-                    return NdefMimeRecord.ParseMimeRecord(type, id, payload);
+                    return NdefMimeRecord.ParseMimeRecord(id, type, payload);
 
                 case TypeNameFormat.ExternalType:
-                    return NdefExternalRecord.FromRawRecord(type, id, payload);
+                    return NdefExternalRecord.FromRawRecord(id, type, payload);
 
                 default:
                     throw new NotSupportedException(string.Format("Type name format '{0}' not supported", tnf));

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 
@@ -215,7 +216,7 @@ namespace DallaRia.Nfc.Ndef
         {
             var hash = EncodeBytes();
 
-            return hash == null ? base.GetHashCode() : hash.GetHashCode();
+            return hash == null ? base.GetHashCode() : StructuralComparisons.StructuralEqualityComparer.GetHashCode(hash);
         }
 
         /// <summary>

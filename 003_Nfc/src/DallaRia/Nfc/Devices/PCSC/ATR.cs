@@ -1,3 +1,4 @@
+using System.Collections;
 using DallaRia.Common;
 using DallaRia.Nfc.TagTech;
 
@@ -66,7 +67,7 @@ namespace DallaRia.Nfc.Devices.PCSC
 				return base.GetHashCode();
 			}
 
-			return Value.GetHashCode();
+			return StructuralComparisons.StructuralEqualityComparer.GetHashCode(Value);
 		}
 
 		public override string ToString()
