@@ -56,6 +56,8 @@ namespace DallaRia.Tests
             var plain = email.ToEmailRecord();
             Assert.Equal(("mailto:a@b.c", "Hi there", "Yo"), (plain.To, plain.Subject, plain.Body));
             Assert.Null(NdefEmailRecord.FromEmailRecord(new EmailRecord("mailto:a@b.c", null, "Yo")).Subject);
+            var escaped = RoundTrip<NdefEmailRecord>(NdefEmailRecord.FromEmailRecord(new EmailRecord("mailto:a@b.c", "Tom & Jerry", "x=1&y=2")));
+            Assert.Equal(("Tom & Jerry", "x=1&y=2"), (escaped.Subject, escaped.Body));
 
             var sms = NdefSmsRecord.FromSmsRecord(new SmsRecord("12345", "Hi"));
             Assert.Equal(("12345", "Hi", "To: 12345, Body: Hi"), (sms.Number, sms.Body, sms.ToString()));

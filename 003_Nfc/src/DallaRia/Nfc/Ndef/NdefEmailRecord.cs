@@ -95,18 +95,18 @@ namespace DallaRia.Nfc.Ndef
 
             // Tracks whether '?' has been written yet. Body is joined with '&' after a subject and
             // with '?' otherwise: subject "Hi" and body "Yo" give "?subject=Hi&body=Yo", body
-            // alone gives "?body=Yo".
+            // alone gives "?body=Yo". The values are escaped, so an '&' or '=' in them stays text.
             var isFirstSeparator = true;
 
             if (!String.IsNullOrWhiteSpace(record.Subject))
             {
-                uriString += $"?subject={record.Subject}";
+                uriString += $"?subject={Uri.EscapeDataString(record.Subject)}";
                 isFirstSeparator = false;
             }
 
             if (!String.IsNullOrWhiteSpace(record.Body))
             {
-                uriString += $"{(isFirstSeparator ? "?" : "&")}body={record.Body}";
+                uriString += $"{(isFirstSeparator ? "?" : "&")}body={Uri.EscapeDataString(record.Body)}";
             }
 
             // If To is blank, the string has no scheme, so the Uri constructor throws. A scheme
