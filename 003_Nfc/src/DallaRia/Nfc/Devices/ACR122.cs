@@ -102,7 +102,7 @@ namespace DallaRia.Nfc.Devices
 				{
 					return Bits.Get(0) != 0;
 				}
-				return version.Minor > Bits.Get(17);
+				return version > new Version(Bits.Get(5), Bits.Get(17));
 			}
 		}
 

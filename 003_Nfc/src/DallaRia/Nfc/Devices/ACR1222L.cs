@@ -141,7 +141,7 @@ namespace DallaRia.Nfc.Devices
         }
 
         /// <summary>
-        /// Only the 0x80 bit changes and every other bit is kept as last stored. If
+        /// Only the buzzer bit 0x10 changes and every other bit is kept as last stored. If
         /// LedBuzzerBehavior was never set, those other bits are sent as zero, so Init must run
         /// first.
         /// </summary>
@@ -150,9 +150,9 @@ namespace DallaRia.Nfc.Devices
             var ledBuzzerBehavior = LedBuzzerBehavior;
 
             if (enabled)
-                ledBuzzerBehavior |= LedBuzzerBehaviors.CardOpeationBlinkingLed;
+                ledBuzzerBehavior |= LedBuzzerBehaviors.CardInsertionRemovalEventsBuzzer;
             else
-                ledBuzzerBehavior &= ~LedBuzzerBehaviors.CardOpeationBlinkingLed;
+                ledBuzzerBehavior &= ~LedBuzzerBehaviors.CardInsertionRemovalEventsBuzzer;
 
             SetLedBuzzerBehavior(ledBuzzerBehavior);
         }
