@@ -31,6 +31,9 @@ namespace DallaRia.Nfc.Devices
 		// Lock used when firing device change events and changing the listening state
 		private readonly object _devicechangefiredlock = new object();
 
+		// Lock used when reading or changing the devices list, so refreshes and Dispose never overlap
+		private readonly object _deviceslock = new object();
+
 		// Checks every so often to look for changes to the attached devices
 		private static TimeSpan _attacheddevice_checkinterval = TimeSpan.FromSeconds( 5 );
 
@@ -102,8 +105,9 @@ namespace DallaRia.Nfc.Devices
 			// Refresh devices
 			RefreshDevices();
 
-			// Return devices
-			return _devices;
+			// Return a copy of the devices, which later refreshes leave unchanged
+			lock( _deviceslock )
+				return _devices.ToList();
 		}
 
 		/// <summary>
@@ -112,9 +116,10 @@ namespace DallaRia.Nfc.Devices
 		/// <returns>An IEnumerable of NFC devices as a task.</returns>
 		public async Task<IEnumerable<Device>> GetDevicesAsync()
 		{
-			// Callers get the same list instance that later refreshes add to and remove from.
+			// Callers get a copy of the list, which later refreshes leave unchanged.
 			await Task.Run(() => RefreshDevices() );
-			return _devices;
+			lock( _deviceslock )
+				return _devices.ToList();
 		}
 
 		/// <summary>
@@ -122,113 +127,117 @@ namespace DallaRia.Nfc.Devices
 		/// </summary>
 		private void RefreshDevices()
 		{
-			// Nothing to do once disposed
-			if( Disposed )
-				return;
-
-			// Re-establish the context if it is no longer valid
-			if( !CardContext.IsValid() )
-				CardContext.ReEstablish();
-
-			// Get set of all device names attached, and difference in current device
-			var cur = CardContext.GetReaders().ToList();
-			// Snapshot taken before any change, so attached, removed and unchanged all compare
-			// against the same state. Except and Intersect use the default case-sensitive string
-			// comparison.
-			var last = _devices.Select( (x) => x.DeviceName ).ToList();
-
-			// What was attached? (last doesn't contain the device names from current)
-			var attached = cur.Except( last ).ToList();
-
-			// What was removed? (cur doesn't contain the device names from last)
-			var removed = last.Except( cur ).ToList();
-
-			// What was unchanged? (removed and attached are removed from both sets)
-			var unchanged = cur.Intersect( last ).ToList();
-
-			// Stop the cert prop service when an attached device occurs
-			if( attached.Any() )
+			// One refresh at a time, and never while Dispose runs
+			lock( _deviceslock )
 			{
-				// This runs on every refresh that sees a new name, even if Device.Create returns
-				// null. Names that fail to create are never added, so they show up as attached
-				// again on each later refresh.
-				NfcHelper.StopCertPropSvc();
+				// Nothing to do once disposed
+				if( Disposed )
+					return;
 
-				// Process attached devices
-				foreach( var deviceName in attached )
+				// Re-establish the context if it is no longer valid
+				if( !CardContext.IsValid() )
+					CardContext.ReEstablish();
+
+				// Get set of all device names attached, and difference in current device
+				var cur = CardContext.GetReaders().ToList();
+				// Snapshot taken before any change, so attached, removed and unchanged all compare
+				// against the same state. Except and Intersect use the default case-sensitive string
+				// comparison.
+				var last = _devices.Select( (x) => x.DeviceName ).ToList();
+
+				// What was attached? (last doesn't contain the device names from current)
+				var attached = cur.Except( last ).ToList();
+
+				// What was removed? (cur doesn't contain the device names from last)
+				var removed = last.Except( cur ).ToList();
+
+				// What was unchanged? (removed and attached are removed from both sets)
+				var unchanged = cur.Intersect( last ).ToList();
+
+				// Stop the cert prop service when an attached device occurs
+				if( attached.Any() )
 				{
-					// Create Device instance
-					var device = Device.Create( deviceName );
+					// This runs on every refresh that sees a new name, even if Device.Create returns
+					// null. Names that fail to create are never added, so they show up as attached
+					// again on each later refresh.
+					NfcHelper.StopCertPropSvc();
 
-					// Ensure all is ok
-					if( device != null )
+					// Process attached devices
+					foreach( var deviceName in attached )
 					{
-						// Add device
-						_devices.Add( device );
+						// Create Device instance
+						var device = Device.Create( deviceName );
 
-						// Invoke events
-						if( _devicechangesfire )
+						// Ensure all is ok
+						if( device != null )
 						{
-							// Handlers run on the listener's thread or the Task.Run thread, never
-							// on the caller's thread.
-							DeviceAdded?.Invoke( this, device );
+							// Add device
+							_devices.Add( device );
+
+							// Invoke events
+							if( _devicechangesfire )
+							{
+								// Handlers run on the listener's thread or the Task.Run thread, never
+								// on the caller's thread.
+								DeviceAdded?.Invoke( this, device );
+							}
 						}
 					}
 				}
-			}
 
-			// Process removed devices
-			if( removed.Any() )
-			{
-				foreach( var deviceName in removed )
+				// Process removed devices
+				if( removed.Any() )
 				{
-					// Get the device
-					var device = _devices.SingleOrDefault( (x) => x.DeviceName == deviceName );
-
-					if( device != null )
-					{
-						// Remove the device
-						_devices.Remove( device );
-
-						// Invoke events
-						if( _devicechangesfire )
-						{
-							// The device is raised before it is disposed, so handlers can still
-							// read it here.
-							DeviceRemoved?.Invoke( this, device );
-						}
-
-						// Dispose of removed device
-						device.Dispose();
-					}
-				}
-			}
-
-			// Specified in start to report the already known devices once
-			lock( _devicechangefiredlock )
-			{
-				// Process unchanged devices
-				if( _devicechangesfireonce )
-				{
-					// Unchanged was computed before this refresh added anything, so devices
-					// attached in the same pass are not reported a second time; they already got
-					// DeviceAdded above.
-					foreach( var deviceName2 in unchanged )
+					foreach( var deviceName in removed )
 					{
 						// Get the device
-						var device2 = _devices.SingleOrDefault( (x) => x.DeviceName == deviceName2 );
+						var device = _devices.SingleOrDefault( (x) => x.DeviceName == deviceName );
 
-						// Invoke DeviceAdded
-						if( device2 != null )
+						if( device != null )
 						{
-							// This fires even when _devicechangesfire is false. It runs under the
-							// lock, so Start and Stop calls wait until these handlers return.
-							DeviceAdded?.Invoke( this, device2 );
+							// Remove the device
+							_devices.Remove( device );
+
+							// Invoke events
+							if( _devicechangesfire )
+							{
+								// The device is raised before it is disposed, so handlers can still
+								// read it here.
+								DeviceRemoved?.Invoke( this, device );
+							}
+
+							// Dispose of removed device
+							device.Dispose();
 						}
 					}
+				}
 
-					// Was this the first fire?
-					_devicechangesfireonce = false;
+				// Specified in start to report the already known devices once
+				lock( _devicechangefiredlock )
+				{
+					// Process unchanged devices
+					if( _devicechangesfireonce )
+					{
+						// Unchanged was computed before this refresh added anything, so devices
+						// attached in the same pass are not reported a second time; they already got
+						// DeviceAdded above.
+						foreach( var deviceName2 in unchanged )
+						{
+							// Get the device
+							var device2 = _devices.SingleOrDefault( (x) => x.DeviceName == deviceName2 );
+
+							// Invoke DeviceAdded
+							if( device2 != null )
+							{
+								// This fires even when _devicechangesfire is false. It runs under the
+								// lock, so Start and Stop calls wait until these handlers return.
+								DeviceAdded?.Invoke( this, device2 );
+							}
+						}
+
+						// Was this the first fire?
+						_devicechangesfireonce = false;
+					}
 				}
 			}
 		}
@@ -306,34 +315,38 @@ namespace DallaRia.Nfc.Devices
 		/// </summary>
 		public override void Dispose()
 		{
-			// Prevent multiple calls
-			if( Disposed )
-				return;
-
-			// Dispose of context
-			CardContext?.Dispose();
-			CardContext = null;
-
-			// Dispose of listener
-			if( _listener != null )
+			// Waits for a running refresh, and a later one sees Disposed
+			lock( _deviceslock )
 			{
-				// Stop listenening to event updates
-				_listener.Stop();
-				// Unsubscribe so the listener cannot call back into this disposed manager.
-				_listener.Tick -= ListenerTick;
-				_listener.TickException -= ListenerException;
-				_listener.Dispose();
-			}
+				// Prevent multiple calls
+				if( Disposed )
+					return;
 
-			// Dispose of devices
-			if( _devices != null )
-			{
-				// The list is not cleared after its devices are disposed.
-				foreach( var device in _devices )
-					device.Dispose();
-			}
+				// Dispose of context
+				CardContext?.Dispose();
+				CardContext = null;
 
-			base.Dispose();
+				// Dispose of listener
+				if( _listener != null )
+				{
+					// Stop listenening to event updates
+					_listener.Stop();
+					// Unsubscribe so the listener cannot call back into this disposed manager.
+					_listener.Tick -= ListenerTick;
+					_listener.TickException -= ListenerException;
+					_listener.Dispose();
+				}
+
+				// Dispose of devices
+				if( _devices != null )
+				{
+					// The list is not cleared after its devices are disposed.
+					foreach( var device in _devices )
+						device.Dispose();
+				}
+
+				base.Dispose();
+			}
 		}
 
 		#endregion
