@@ -73,11 +73,11 @@ sealed class RawNdefRecord : BaseObject
             if (valueLength == BeginDataString)
             {
                 length = new byte[2];
-                session.TagStream.Read(length, 0, length.Length);
+                session.TagStream.ReadExactly(length, 0, length.Length);
                 valueLength = (length[0] << 8) + length[1];
             }
             var value = new byte[valueLength];
-            session.TagStream.Read(value, 0, value.Length);
+            session.TagStream.ReadExactly(value, 0, value.Length);
             result.Add(new RawNdefRecord(format, value));
             // An AbsoluteUri block stops reading only when stopAfterNdefMessage is true; otherwise
             // parsing continues to the end of the stream or a Reserved byte.

@@ -178,7 +178,11 @@ internal sealed class CardReaderCommands
 		SCardProtocol protocol;
 		byte[] atr;
 
-		reader.Status(out hReader, out state, out protocol, out atr);
+		SCardError error = reader.Status(out hReader, out state, out protocol, out atr);
+		if (error != SCardError.Success)
+		{
+			throw new Exception(SCardHelper.StringifyError(error));
+		}
 		return new CardStatus(hReader, state, protocol, atr);
 	}
 

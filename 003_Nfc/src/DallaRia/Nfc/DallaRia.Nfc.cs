@@ -245,6 +245,7 @@ namespace DallaRia.Nfc.Tech
 
             if (Driver != null)
             {
+                Driver.Dispose();
                 Driver = null;
             }
 
