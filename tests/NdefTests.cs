@@ -113,13 +113,13 @@ namespace DallaRia.Tests
         [Fact]
         public void TagMemoryBlocks()
         {
-            Assert.Equal(new byte[] { 0x03, 0x02, 0xAA, 0xBB }, new RawNdefRecord(RawNdefRecord.RecordFormat.AbsoluteUri, new byte[] { 0xAA, 0xBB }).Serialize());
-            Assert.Equal(new byte[] { 0x03, 0xFF, 0x01, 0x2C }, new RawNdefRecord(RawNdefRecord.RecordFormat.AbsoluteUri, new byte[300]).Serialize().Take(4));
-            Assert.Equal(new byte[] { 0xFE }, RawNdefRecord.EmptyRecord.Serialize());
-            Assert.Equal(new byte[] { 0x01, 0x03, 1, 2, 3 }, new RawNdefRecord(RawNdefRecord.RecordFormat.WellKnown, new byte[] { 1, 2, 3 }).Serialize());
-            Assert.Throws<InvalidOperationException>(() => new RawNdefRecord(RawNdefRecord.RecordFormat.Media, new byte[2]).Serialize());
-            Assert.Throws<InvalidOperationException>(() => new RawNdefRecord(RawNdefRecord.RecordFormat.Terminator, new byte[ushort.MaxValue]).Serialize());
-            Assert.Equal(new RawNdefRecord(RawNdefRecord.RecordFormat.AbsoluteUri, new byte[] { 1 }), new RawNdefRecord(RawNdefRecord.RecordFormat.AbsoluteUri, new byte[] { 1 }));
+            Assert.Equal(new byte[] { 0x03, 0x02, 0xAA, 0xBB }, new RawNdefRecord(RawNdefRecord.RecordFormat.NdefMessage, new byte[] { 0xAA, 0xBB }).Serialize());
+            Assert.Equal(new byte[] { 0x03, 0xFF, 0x01, 0x2C }, new RawNdefRecord(RawNdefRecord.RecordFormat.NdefMessage, new byte[300]).Serialize().Take(4));
+            Assert.Equal(new byte[] { 0xFE }, RawNdefRecord.TerminatorRecord.Serialize());
+            Assert.Equal(new byte[] { 0x01, 0x03, 1, 2, 3 }, new RawNdefRecord(RawNdefRecord.RecordFormat.LockControl, new byte[] { 1, 2, 3 }).Serialize());
+            Assert.Throws<InvalidOperationException>(() => new RawNdefRecord(RawNdefRecord.RecordFormat.MemoryControl, new byte[2]).Serialize());
+            Assert.Throws<InvalidOperationException>(() => new RawNdefRecord(RawNdefRecord.RecordFormat.Proprietary, new byte[ushort.MaxValue]).Serialize());
+            Assert.Equal(new RawNdefRecord(RawNdefRecord.RecordFormat.NdefMessage, new byte[] { 1 }), new RawNdefRecord(RawNdefRecord.RecordFormat.NdefMessage, new byte[] { 1 }));
         }
 
         [Fact]

@@ -51,8 +51,8 @@ internal sealed class NdefTag : DeviceTagSession
     /// </summary>
     public override void FormatCore()
     {
-        byte[] message = new RawNdefRecord(RawNdefRecord.RecordFormat.AbsoluteUri, new byte[0]).Serialize();
-        WriteBlock(message.Concat(RawNdefRecord.EmptyRecord.Serialize()).ToArray());
+        byte[] message = new RawNdefRecord(RawNdefRecord.RecordFormat.NdefMessage, new byte[0]).Serialize();
+        WriteBlock(message.Concat(RawNdefRecord.TerminatorRecord.Serialize()).ToArray());
     }
 
     /// <summary>

@@ -10,7 +10,7 @@ using DallaRia.Common;
 /// </summary>
 sealed class RawNdefRecord : BaseObject
 {
-    private const byte BeginDataString = 0xFF;
+    private const byte LongLengthMarker = 0xFF;
 
     public RawNdefRecord(RecordFormat format, byte[] payload)
     {
@@ -21,11 +21,9 @@ sealed class RawNdefRecord : BaseObject
     public static IEnumerable<RawNdefRecord> ReadRecords(DeviceTagSession session, bool stopAfterNdefMessage = false)
     {
         byte[] length = null;
-        int blockSize;
 
         // Device reads must cover whole tag blocks, so the read size has to divide evenly.
-        blockSize = session.ConnectedDevice.ReadBlockSize % session.BlockSize;
-        if (blockSize != 0)
+        if (session.ConnectedDevice.ReadBlockSize % session.BlockSize != 0)
             throw new InvalidOperationException(string.Format("{0} must be a multiple of {1}", "ReadBlockSize", "BlockSize"));
 
         var result = new List<RawNdefRecord>();
@@ -54,14 +52,14 @@ sealed class RawNdefRecord : BaseObject
                 case RecordFormat.Empty:
                     continue;
 
-                case RecordFormat.WellKnown:
-                case RecordFormat.Media:
-                case RecordFormat.AbsoluteUri:
-                case RecordFormat.Terminator:
+                case RecordFormat.LockControl:
+                case RecordFormat.MemoryControl:
+                case RecordFormat.NdefMessage:
+                case RecordFormat.Proprietary:
                     break;
 
-                // A Reserved byte ends parsing without reading a length.
-                case RecordFormat.Reserved:
+                // A Terminator byte ends parsing without reading a length.
+                case RecordFormat.Terminator:
                     done = true;
                     continue;
 
@@ -70,7 +68,7 @@ sealed class RawNdefRecord : BaseObject
             }
 
             int valueLength = session.TagStream.ReadByte();
-            if (valueLength == BeginDataString)
+            if (valueLength == LongLengthMarker)
             {
                 length = new byte[2];
                 session.TagStream.ReadExactly(length, 0, length.Length);
@@ -79,9 +77,9 @@ sealed class RawNdefRecord : BaseObject
             var value = new byte[valueLength];
             session.TagStream.ReadExactly(value, 0, value.Length);
             result.Add(new RawNdefRecord(format, value));
-            // An AbsoluteUri block stops reading only when stopAfterNdefMessage is true; otherwise
-            // parsing continues to the end of the stream or a Reserved byte.
-            if (format == RecordFormat.AbsoluteUri)
+            // An NdefMessage block stops reading only when stopAfterNdefMessage is true; otherwise
+            // parsing continues to the end of the stream or a Terminator byte.
+            if (format == RecordFormat.NdefMessage)
                 done = stopAfterNdefMessage;
         }
 
@@ -89,9 +87,9 @@ sealed class RawNdefRecord : BaseObject
     }
 
     /// <summary>
-    /// Serializes to just the format byte, since Reserved carries no length or payload.
+    /// Serializes to just the format byte, since Terminator carries no length or payload.
     /// </summary>
-    public static RawNdefRecord EmptyRecord { get { return new RawNdefRecord(RecordFormat.Reserved, null); } }
+    public static RawNdefRecord TerminatorRecord { get { return new RawNdefRecord(RecordFormat.Terminator, null); } }
 
     RecordFormat format;
     public RecordFormat Format
@@ -113,27 +111,27 @@ sealed class RawNdefRecord : BaseObject
         switch (Format)
         {
             case RecordFormat.Empty:
-            case RecordFormat.Reserved:
+            case RecordFormat.Terminator:
                 break;
 
-            case RecordFormat.WellKnown:
-            case RecordFormat.Media:
-                // WellKnown and Media values must be exactly 3 bytes.
+            case RecordFormat.LockControl:
+            case RecordFormat.MemoryControl:
+                // LockControl and MemoryControl values must be exactly 3 bytes.
                 if (Payload.Length != 3)
                     throw new InvalidOperationException(string.Format("{0} length is invalid for format {1}", nameof(Payload), Format));
                 data.Add((byte)Payload.Length);
                 data.AddRange(Payload);
                 break;
 
-            case RecordFormat.AbsoluteUri:
-            case RecordFormat.Terminator:
-                if (Payload.Length < BeginDataString)
+            case RecordFormat.NdefMessage:
+            case RecordFormat.Proprietary:
+                if (Payload.Length < LongLengthMarker)
                 {
                     data.Add((byte)Payload.Length);
                 }
                 else
                 {
-                    data.Add(BeginDataString);
+                    data.Add(LongLengthMarker);
                     if (Payload.Length >= ushort.MaxValue)
                         throw new InvalidOperationException(string.Format("{0} is too long", nameof(Payload)));
                     else
@@ -175,10 +173,10 @@ sealed class RawNdefRecord : BaseObject
     public enum RecordFormat : byte
     {
         Empty = 0,
-        WellKnown = 1,
-        Media = 2,
-        AbsoluteUri = 3,
-        Terminator = 253,
-        Reserved = 254,
+        LockControl = 1,
+        MemoryControl = 2,
+        NdefMessage = 3,
+        Proprietary = 253,
+        Terminator = 254,
     }
 }
