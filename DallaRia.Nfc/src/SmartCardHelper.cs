@@ -173,17 +173,17 @@ internal sealed class CardReaderCommands
 
 	public static CardStatus GetStatus(SCardReader reader)
 	{
-		string[] hReader;
+		string[] readerNames;
 		SCardState state;
 		SCardProtocol protocol;
 		byte[] atr;
 
-		SCardError error = reader.Status(out hReader, out state, out protocol, out atr);
+		SCardError error = reader.Status(out readerNames, out state, out protocol, out atr);
 		if (error != SCardError.Success)
 		{
 			throw new Exception(SCardHelper.StringifyError(error));
 		}
-		return new CardStatus(hReader, state, protocol, atr);
+		return new CardStatus(readerNames, state, protocol, atr);
 	}
 
 	#endregion

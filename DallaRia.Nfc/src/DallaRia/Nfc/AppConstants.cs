@@ -3,7 +3,8 @@ namespace DallaRia.Nfc
     internal static class AppConstants
     {
         /// <summary>
-        /// Class byte of the PC/SC commands for storage cards (GET DATA, READ BINARY, UPDATE BINARY).
+        /// Class byte of the PC/SC pseudo-APDUs: the commands for storage cards (GET DATA, READ BINARY,
+        /// UPDATE BINARY) and the readers' own commands.
         /// </summary>
         internal const byte PCSC_CMDCLASS_GENERAL = 0xFF;
 

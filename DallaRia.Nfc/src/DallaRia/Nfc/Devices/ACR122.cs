@@ -48,7 +48,7 @@ namespace DallaRia.Nfc.Devices
 			}
 		}
 
-		internal ACR122(string reader1, string reader2) : base(reader1, reader2)
+		internal ACR122(string deviceName, string id) : base(deviceName, id)
 		{
 		}
 
@@ -108,7 +108,7 @@ namespace DallaRia.Nfc.Devices
 
 		private void ReadFirmware()
 		{
-			RunUsingDirectConnection(new Action(ReadFirmwareCore));
+			RunUsingDirectConnection(ReadFirmwareCore);
 		}
 
 		public void SetPiccOperatingParameter(PiccOperatingParameters piccOperatingParameter)
@@ -116,7 +116,7 @@ namespace DallaRia.Nfc.Devices
 			OperatingParameterState state = new OperatingParameterState();
 			state.Reader = this;
 			state.OperatingParameter = piccOperatingParameter;
-			RunUsingDirectConnection(new Action(state.SendPiccOperatingParameter));
+			RunUsingDirectConnection(state.SendPiccOperatingParameter);
 		}
 
 		public override void EnableTagBuzzer(bool enabled)
@@ -130,7 +130,7 @@ namespace DallaRia.Nfc.Devices
 			{
 				throw new NotSupportedException(ResourceStrings.GetCachedString(33055));
 			}
-			RunUsingDirectConnection(new Action(state.SendTagBuzzerCommand));
+			RunUsingDirectConnection(state.SendTagBuzzerCommand);
 		}
 
 		static ACR122()

@@ -10,13 +10,13 @@ namespace DallaRia.Nfc.Devices
 
     public sealed class ACR1222L : PcscDevice
     {
-        internal static string[] ReaderNames = { ResourceStrings.GetCachedString(33180) };
+        internal static string[] DeviceNames = { ResourceStrings.GetCachedString(33180) };
 
         public override DeviceType DeviceType => DeviceType.Acr1222L;
         public override Manufacturer Manufacturer => Manufacturer.Acs;
         internal override string Model => ResourceStrings.GetCachedString(33169);
 
-        internal ACR1222L(string readerName, string serialPortName) : base(readerName, serialPortName)
+        internal ACR1222L(string deviceName, string id) : base(deviceName, id)
         {
         }
 
@@ -75,13 +75,12 @@ namespace DallaRia.Nfc.Devices
         /// </summary>
         public void SetPiccOperatingParameter(PiccOperatingParameters piccOperatingParameter)
         {
-            void NormalCall()
+            void SendPiccOperatingParameter()
             {
-                var piccOperatingParameterValue = (byte)piccOperatingParameter;
                 PiccOperatingParameter = (PiccOperatingParameters)CardCommands.ReadDataByte(
-                    Reader, piccOperatingParameterValue);
+                    Reader, (byte)piccOperatingParameter);
             }
-            RunUsingDirectConnection(NormalCall);
+            RunUsingDirectConnection(SendPiccOperatingParameter);
         }
 
         #endregion
@@ -131,13 +130,12 @@ namespace DallaRia.Nfc.Devices
         /// </summary>
         public void SetLedBuzzerBehavior(LedBuzzerBehaviors ledBuzzerBehavior)
         {
-            void NormalCall()
+            void SendLedBuzzerBehavior()
             {
-                var ledBuzzerBehaviorValue = (byte)ledBuzzerBehavior;
                 LedBuzzerBehavior = (LedBuzzerBehaviors)CardCommands.ReadCounterByte(
-                    Reader, ledBuzzerBehaviorValue);
+                    Reader, (byte)ledBuzzerBehavior);
             }
-            RunUsingDirectConnection(NormalCall);
+            RunUsingDirectConnection(SendLedBuzzerBehavior);
         }
 
         /// <summary>
@@ -184,11 +182,11 @@ namespace DallaRia.Nfc.Devices
         /// </summary>
         public void SetSerialNumber(byte[] serialNumber, bool lockSerialNumber)
         {
-            void NormalCall()
+            void WriteSerialNumber()
             {
                 var apdu = new CommandApdu(IsoCase.Case4Short, Reader.ActiveProtocol)
                 {
-                    CLA = 0xFF,
+                    CLA = AppConstants.PCSC_CMDCLASS_GENERAL,
                     Instruction = (InstructionCode)0x00,
                     P1 = 0x00,
                     P2 = lockSerialNumber ? (byte)0xFB : (byte)0xF8,
@@ -199,16 +197,16 @@ namespace DallaRia.Nfc.Devices
                 // the reader sends back.
                 SerialNumber = CardCommands.TransmitResponseBody(Reader, apdu);
             }
-            RunUsingDirectConnection(NormalCall);
+            RunUsingDirectConnection(WriteSerialNumber);
         }
 
         public void ReadSerialNumber()
         {
-            void NormalCall()
+            void ReadSerialNumberCore()
             {
                 SerialNumber = CardCommands.SendCommandWithP2(Reader, (byte)Bits.oy(65));
             }
-            RunUsingDirectConnection(NormalCall);
+            RunUsingDirectConnection(ReadSerialNumberCore);
         }
 
         #endregion

@@ -121,25 +121,25 @@ namespace DallaRia.Nfc.Devices
 
         private PiccPollings _piccPolling;
 
-        internal static string[] LookupNames =
+        internal static string[] DeviceNames =
         {
             "ACS ACR1251 1S CL Reader PICC 0"
         };
 
         /// <summary>
-        /// The model string is the first lookup name.
+        /// The model string is the first device name.
         /// </summary>
         internal override string Model
-            => (LookupNames)[0];
+            => DeviceNames[0];
 
-        internal ACR1251(string readerName, string productString)
-            : base(readerName, productString)
+        internal ACR1251(string deviceName, string id)
+            : base(deviceName, id)
         {
         }
 
-        #region Async
+        #region Firmware
 
-        private void RetrieveSendDeviceInfo()
+        private void ReadFirmware()
         {
             RunUsingDirectConnection(() =>
             {
@@ -150,7 +150,7 @@ namespace DallaRia.Nfc.Devices
             });
         }
 
-        #endregion Async
+        #endregion Firmware
 
         #region Reader Settings
 
@@ -171,10 +171,9 @@ namespace DallaRia.Nfc.Devices
         {
             RunUsingDirectConnection(() =>
             {
-                var ledBuzzerData = (byte)ledBuzzerBehavior;
                 // The property keeps the byte this call returns, not the requested value, so it
                 // holds what the reader reported.
-                LedBuzzerBehavior = (LedBuzzerBehaviors)CardCommands.ReadCounterByte(Reader, ledBuzzerData);
+                LedBuzzerBehavior = (LedBuzzerBehaviors)CardCommands.ReadCounterByte(Reader, (byte)ledBuzzerBehavior);
             });
         }
 
@@ -183,16 +182,14 @@ namespace DallaRia.Nfc.Devices
             // Starts from the last stored behaviour, so only bit 0x08 changes. From the default
             // 0x7F, disabling gives 0x77 and enabling leaves 0x7F.
             var behaviors = LedBuzzerBehavior;
-            var disabled = enabled ? 0 : 1;
 
-            if (disabled == 0)
+            if (enabled)
             {
                 behaviors |= LedBuzzerBehaviors.CardInsertionRemovalEventsBuzzer;
             }
             else
             {
-                // ReSharper disable once RedundantCast
-                behaviors &= (LedBuzzerBehaviors)~LedBuzzerBehaviors.CardInsertionRemovalEventsBuzzer;
+                behaviors &= ~LedBuzzerBehaviors.CardInsertionRemovalEventsBuzzer;
             }
 
             SetLedBuzzerBehavior(behaviors);
@@ -213,13 +210,12 @@ namespace DallaRia.Nfc.Devices
         {
             RunUsingDirectConnection(() =>
             {
-                var data = (byte)piccOperatingParameter;
                 // As with the LED setting, the stored value is the returned byte rather than the
                 // argument.
                 PiccOperatingParameter =
                     (PiccOperatingParameters)CardCommands.ReadDataByte(
                                                 Reader,
-                                                data);
+                                                (byte)piccOperatingParameter);
             });
         }
 
@@ -238,10 +234,9 @@ namespace DallaRia.Nfc.Devices
         {
             RunUsingDirectConnection(() =>
             {
-                var data = (byte)piccPolling;
                 // The stored value is the returned byte, so interval bits reported by the reader
                 // replace the requested ones.
-                PiccPolling = (PiccPollings)CardCommands.ReadStatusByte(Reader, data);
+                PiccPolling = (PiccPollings)CardCommands.ReadStatusByte(Reader, (byte)piccPolling);
             });
         }
 
@@ -253,16 +248,13 @@ namespace DallaRia.Nfc.Devices
         {
             // Device info is read before any setting is sent, and base.Init runs only after all
             // three settings. Each step makes its own RunUsingDirectConnection call.
-            RetrieveSendDeviceInfo();
+            ReadFirmware();
 
-            var piccOperatingParameter = DefaultPiccOperatingParameter;
-            SetPiccOperatingParameter(piccOperatingParameter);
+            SetPiccOperatingParameter(DefaultPiccOperatingParameter);
 
-            var piccPolling = DefaultPiccPolling;
-            SetPiccPolling(piccPolling);
+            SetPiccPolling(DefaultPiccPolling);
 
-            var ledBuzzerBehavior = DefaultLedBuzzerBehavior;
-            SetLedBuzzerBehavior(ledBuzzerBehavior);
+            SetLedBuzzerBehavior(DefaultLedBuzzerBehavior);
 
             base.Init();
         }

@@ -15,13 +15,13 @@ namespace DallaRia.Nfc.Devices
     /// </summary>
     public sealed class ACR1252 : PcscDevice
     {
-        internal static string[] LookupStrings = new string[] {
+        internal static string[] DeviceNames = new string[] {
             ResourceStrings.GetCachedString(36551),
         };
 
         #region Constructors
 
-        internal ACR1252(string readerName, string deviceModel) : base(readerName, deviceModel)
+        internal ACR1252(string deviceName, string id) : base(deviceName, id)
         {
         }
 
@@ -302,7 +302,7 @@ namespace DallaRia.Nfc.Devices
             {
                 var commandApdu = new CommandApdu(IsoCase.Case3Short, Reader.ActiveProtocol)
                 {
-                    CLA = (byte)0xFF,
+                    CLA = AppConstants.PCSC_CMDCLASS_GENERAL,
                     Instruction = InstructionCode.Unknown,
                     P1 = 0,
                     P2 = (!lockSerialNumber ? (byte)0x81 : (byte)0x8B),

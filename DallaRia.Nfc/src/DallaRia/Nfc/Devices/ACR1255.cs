@@ -63,7 +63,7 @@ namespace DallaRia.Nfc.Devices
 			}
 		}
 
-		internal ACR1255(string reader1, string reader2) : base(reader1, reader2)
+		internal ACR1255(string deviceName, string id) : base(deviceName, id)
 		{
 		}
 
@@ -83,7 +83,7 @@ namespace DallaRia.Nfc.Devices
 
 		private void ReadFirmware()
 		{
-			RunUsingDirectConnection(new Action(ReadFirmwareCore));
+			RunUsingDirectConnection(ReadFirmwareCore);
 		}
 
 		[JsonIgnore]
@@ -127,12 +127,12 @@ namespace DallaRia.Nfc.Devices
 			state.Reader = this;
 			state.SerialNumberLocked = lockSerialNumber;
 			state.SerialNumberToWrite = serialNumber;
-			RunUsingDirectConnection(new Action(state.WriteSerialNumber));
+			RunUsingDirectConnection(state.WriteSerialNumber);
 		}
 
 		public void ReadSerialNumber()
 		{
-			RunUsingDirectConnection(new Action(ReadSerialNumberCore));
+			RunUsingDirectConnection(ReadSerialNumberCore);
 		}
 
 		public PiccOperatingParameters PiccOperatingParameter
@@ -156,7 +156,7 @@ namespace DallaRia.Nfc.Devices
 			OperatingParameterState state = new OperatingParameterState();
 			state.Reader = this;
 			state.OperatingParameter = piccOperatingParameter;
-			RunUsingDirectConnection(new Action(state.SendPiccOperatingParameter));
+			RunUsingDirectConnection(state.SendPiccOperatingParameter);
 		}
 
 		public PiccPollings PiccPolling
@@ -176,7 +176,7 @@ namespace DallaRia.Nfc.Devices
 			PiccPollingState state = new PiccPollingState();
 			state.Reader = this;
 			state.Polling = piccPolling;
-			RunUsingDirectConnection(new Action(state.SendPiccPolling));
+			RunUsingDirectConnection(state.SendPiccPolling);
 		}
 
 		public LedBuzzerBehaviors LedBuzzerBehavior
@@ -196,7 +196,7 @@ namespace DallaRia.Nfc.Devices
 			LedBuzzerBehaviorState state = new LedBuzzerBehaviorState();
 			state.Reader = this;
 			state.Behavior = ledBuzzerBehavior;
-			RunUsingDirectConnection(new Action(state.SendLedBuzzerBehavior));
+			RunUsingDirectConnection(state.SendLedBuzzerBehavior);
 		}
 
 		/// <summary>
@@ -274,8 +274,7 @@ namespace DallaRia.Nfc.Devices
 			/// </summary>
 			internal void SendPiccOperatingParameter()
 			{
-				byte value = (byte)OperatingParameter;
-				Reader.PiccOperatingParameter = (PiccOperatingParameters)CardCommands.ReadDataByte(Reader.Reader, value);
+				Reader.PiccOperatingParameter = (PiccOperatingParameters)CardCommands.ReadDataByte(Reader.Reader, (byte)OperatingParameter);
 			}
 		}
 
@@ -287,8 +286,7 @@ namespace DallaRia.Nfc.Devices
 
 			internal void SendPiccPolling()
 			{
-				byte value = (byte)Polling;
-				Reader.PiccPolling = (PiccPollings)CardCommands.ReadStatusByte(Reader.Reader, value);
+				Reader.PiccPolling = (PiccPollings)CardCommands.ReadStatusByte(Reader.Reader, (byte)Polling);
 			}
 		}
 
@@ -300,8 +298,7 @@ namespace DallaRia.Nfc.Devices
 
 			internal void SendLedBuzzerBehavior()
 			{
-				byte value = (byte)Behavior;
-				Reader.LedBuzzerBehavior = (LedBuzzerBehaviors)CardCommands.ReadCounterByte(Reader.Reader, value);
+				Reader.LedBuzzerBehavior = (LedBuzzerBehaviors)CardCommands.ReadCounterByte(Reader.Reader, (byte)Behavior);
 			}
 		}
 

@@ -25,7 +25,7 @@ namespace DallaRia.Nfc.Devices
         /// </summary>
         private static readonly List<string> unsupported = new List<string>();
 
-        private bool __disposed;
+        private bool disposed;
 
         private string deviceName;
 
@@ -47,8 +47,8 @@ namespace DallaRia.Nfc.Devices
         [Browsable(false)]
         public bool Disposed
         {
-            get => __disposed;
-            internal set => __disposed = value;
+            get => disposed;
+            internal set => disposed = value;
         }
 
         /// <summary>
@@ -183,16 +183,14 @@ namespace DallaRia.Nfc.Devices
         {
             get
             {
-                var dict = new Tuple<string[], Type>[]
+                return new Tuple<string[], Type>[]
                 {
                     new Tuple<string[], Type>(ACR122.DeviceNames, typeof(ACR122)),
-                    new Tuple<string[], Type>(ACR1222L.ReaderNames, typeof(ACR1222L)),
-                    new Tuple<string[], Type>(ACR1251.LookupNames, typeof(ACR1251)),
-                    new Tuple<string[], Type>(ACR1252.LookupStrings, typeof(ACR1252)),
+                    new Tuple<string[], Type>(ACR1222L.DeviceNames, typeof(ACR1222L)),
+                    new Tuple<string[], Type>(ACR1251.DeviceNames, typeof(ACR1251)),
+                    new Tuple<string[], Type>(ACR1252.DeviceNames, typeof(ACR1252)),
                     new Tuple<string[], Type>(ACR1255.DeviceNames, typeof(ACR1255))
                 };
-
-                return dict;
             }
         }
 
@@ -220,23 +218,23 @@ namespace DallaRia.Nfc.Devices
 
             // Profiles are tried in DeviceProfiles order, so the first matching entry decides the
             // reader type.
-            IEnumerable<Tuple<string[], Type>> linq = from item in DeviceProfiles where MatchesAny(name, item.Item1) select item;
+            IEnumerable<Tuple<string[], Type>> matches = from item in DeviceProfiles where MatchesAny(name, item.Item1) select item;
 
-            if (linq.Any() == false)
+            if (matches.Any() == false)
             {
                 unsupported.Add(name);
 
                 return null;
             }
 
-            Tuple<string[], Type> type = linq.FirstOrDefault();
+            Tuple<string[], Type> profile = matches.FirstOrDefault();
             // A pattern of this profile already matched, so a serial is always returned here. It
             // is empty if the named serial group took no part in the match.
-            string id = ExtractSerial(name, type.Item1);
+            string id = ExtractSerial(name, profile.Item1);
             // Public and internal instance constructors are bound, so each reader type needs a
             // constructor taking (string name, string id).
             var instance =
-                Activator.CreateInstance(type.Item2,
+                Activator.CreateInstance(profile.Item2,
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.CreateInstance, null,
                     new object[] { name, id }, null) as Device;
 
@@ -268,10 +266,10 @@ namespace DallaRia.Nfc.Devices
                 return false;
             }
 
-            var secObj = obj as Device;
+            var other = obj as Device;
 
             // Readers are equal when model and serial match, even for different instances.
-            return Equality.Value(Name, secObj.Name);
+            return Equality.Value(Name, other.Name);
         }
 
         public override int GetHashCode()

@@ -49,7 +49,7 @@ namespace DallaRia.Nfc.Devices
 		/// would give the listener a zero interval.
 		/// </summary>
 		private static readonly DeviceManager _instance = new DeviceManager();
-		private static readonly Destructor _tasty = new Destructor( () => Instance.Dispose() );
+		private static readonly Destructor _destructor = new Destructor( () => Instance.Dispose() );
 
 		/// <summary>
 		///     Initializes a new instance of the <see cref="DeviceManager"/> class.

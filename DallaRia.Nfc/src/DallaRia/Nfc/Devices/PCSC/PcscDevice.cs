@@ -125,8 +125,7 @@ namespace DallaRia.Nfc.Devices.PCSC
 						string.Format(AppMessages.Nfc_Scan_TagState, status.State));
 				}
 
-				byte[] tmpId = CardReaderCommands.GetUid(Reader);
-				tags = new TagInformation[] {new TagInformation(tmpId, status.Atr)};
+				tags = new TagInformation[] {new TagInformation(CardReaderCommands.GetUid(Reader), status.Atr)};
 			}
 			catch (NfcException)
 			{
