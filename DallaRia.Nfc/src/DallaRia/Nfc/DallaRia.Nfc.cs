@@ -216,8 +216,7 @@ namespace DallaRia.Nfc.Tech
         protected BaseTechnology(Devices.Device device,
             TagInformation tagInfo)
         {
-            var tagTech = tagInfo.Atr.TagTechnology;
-            if ((int)tagTech != Bits.Get(5))
+            if ((int)tagInfo.Atr.TagTechnology != Bits.Get(5))
             {
                 throw new NfcException(
                     (Severity)Bits.Get(2),
@@ -235,8 +234,7 @@ namespace DallaRia.Nfc.Tech
 
         public override void Dispose()
         {
-            var disposed = Disposed;
-            if (disposed)
+            if (Disposed)
             {
                 return;
             }
@@ -363,34 +361,34 @@ namespace DallaRia.Nfc.Properties
             set => resourceCulture = value;
         }
 
-        internal static string LocalizedStringOne =>
+        internal static string ReadCkkeyPassword =>
             Manager.GetString("ReadCkkeyPassword", resourceCulture);
 
-        internal static string LocalizedStringTwo =>
+        internal static string WriteCkPassword =>
             Manager.GetString("WriteCkPassword", resourceCulture);
 
-        internal static string LocalizedStringThree =>
+        internal static string ReadCkPassword =>
             Manager.GetString("ReadCkPassword", resourceCulture);
 
-        internal static string LocalizedStringFour =>
+        internal static string ChipTypeNFCTagType1 =>
             Manager.GetString("ChipTypeNFCTagType1", resourceCulture);
 
-        internal static string LocalizedStringFive =>
+        internal static string ChipTypeNFCTagType0 =>
             Manager.GetString("ChipTypeNFCTagType0", resourceCulture);
 
-        internal static string LocalizedStringSix =>
+        internal static string ChipTypeNFCTagType2 =>
             Manager.GetString("ChipTypeNFCTagType2", resourceCulture);
 
-        internal static string LocalizedStringSeven =>
+        internal static string ChipTypeNFCTagType4A =>
             Manager.GetString("ChipTypeNFCTagType4A", resourceCulture);
 
-        internal static string LocalizedStringEight =>
+        internal static string ChipTypeNFCTagType4B =>
             Manager.GetString("ChipTypeNFCTagType4B", resourceCulture);
 
-        internal static string LocalizedStringNine =>
+        internal static string ChipTypeNFCTagType4 =>
             Manager.GetString("ChipTypeNFCTagType4", resourceCulture);
 
-        internal static string LocalizedStringTen =>
+        internal static string InitialDataRaeadWriteKeyPassword =>
             Manager.GetString("InitialDataRaeadWriteKeyPassword",
                 resourceCulture);
     }
@@ -446,15 +444,12 @@ namespace DallaRia.Nfc.TagTech
         {
             get
             {
-                var value = Value[0];
-                var flag = Bits.Get(6);
-                if (value == flag && Value[Bits.Get(2)] == Bits.Get(7))
+                if (Value[0] == Bits.Get(6) && Value[Bits.Get(2)] == Bits.Get(7))
                 {
                     return FormatType.Formatted;
                 }
 
-                var flag2 = Value.SequenceEqual(new byte[Bits.Get(3)]);
-                if (flag2)
+                if (Value.SequenceEqual(new byte[Bits.Get(3)]))
                 {
                     return (FormatType)Bits.Get(2);
                 }
@@ -488,14 +483,8 @@ namespace DallaRia.Nfc.TagTech
 
         public override bool Equals(object obj)
         {
-            for (;;)
+            if (!Equality.Type<CapabilityContainer>(this, obj))
             {
-                var flag = Equality.Type<CapabilityContainer>(this, obj);
-                if (flag)
-                {
-                    break;
-                }
-
                 return false;
             }
 
@@ -533,17 +522,12 @@ internal abstract class DeviceTagSession : DisposableBaseObject
     // Public Methods
     public override void Dispose()
     {
-        var disposed = Disposed;
-        if (disposed)
+        if (Disposed)
         {
             return;
         }
 
-        TagMemoryStream memoryStream = TagStream;
-        if (memoryStream != null)
-        {
-            memoryStream.Dispose();
-        }
+        TagStream?.Dispose();
 
         ConnectedDevice = null;
         CurrentTag = null;
@@ -629,8 +613,8 @@ internal class TagMemoryStream : MemoryStream
 
 
     // Constructors
-    public TagMemoryStream(DeviceTagSession baseTag) =>
-        session = baseTag;
+    public TagMemoryStream(DeviceTagSession session) =>
+        this.session = session;
 
 
     private void FillFromTag(int count)

@@ -39,7 +39,7 @@ namespace DallaRia.Nfc.Tech
         /// <returns>The data read from the tag.</returns>
         public byte[] ReadTagData()
         {
-            return Driver.ReadData(new int?(Driver.CurrentTag.MemorySize), false);
+            return Driver.ReadData(Driver.CurrentTag.MemorySize, false);
         }
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace DallaRia.Nfc.Tech
 
             // Unlike the whole-memory read, the second argument here comes from Bits.Get(2) rather
             // than being fixed to false.
-            return Driver.ReadData(new int?(size), Bits.Get(2) != 0);
+            return Driver.ReadData(size, Bits.Get(2) != 0);
         }
 
         /// <summary>
