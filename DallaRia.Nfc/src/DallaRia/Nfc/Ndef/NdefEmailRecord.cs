@@ -125,9 +125,9 @@ namespace DallaRia.Nfc.Ndef
                 return null;
             }
 
-            var val = parameter.ToLower();
+            var name = parameter.ToLower();
 
-            switch (val)
+            switch (name)
             {
                     case "mailto":
                     {
@@ -136,7 +136,7 @@ namespace DallaRia.Nfc.Ndef
                     }
                 case "subject":
                 case "body":
-                    return GetParameter(value, val);
+                    return GetParameter(value, name);
                 default:
                     return null;
             }
@@ -147,9 +147,9 @@ namespace DallaRia.Nfc.Ndef
         {
             // The search runs on a lowercased copy so "Subject=" also matches, but the value is
             // cut from the original string and keeps its case.
-            var str = value.ToLower();
-            var @string = parameter + "=";
-            var start = str.IndexOf(@string);
+            var lowered = value.ToLower();
+            var key = parameter + "=";
+            var start = lowered.IndexOf(key);
 
             int end;
 
@@ -160,11 +160,11 @@ namespace DallaRia.Nfc.Ndef
                 case 0:
                     return null;
                 default:
-                    start = start + @string.Length;
+                    start = start + key.Length;
                     // end is relative to start. When it is 0 or below, the value runs to the end
                     // of the string. For "...?subject=Hi&body=Yo", end is 2 and the subject is
                     // "Hi".
-                    end = str.Substring(start).IndexOf('&');
+                    end = lowered.Substring(start).IndexOf('&');
 
                     if (end > 0)
                     {

@@ -5,7 +5,7 @@ using DallaRia.Nfc.Resources;
 namespace DallaRia.Nfc.Ndef
 {
     /// <summary>
-    /// Implements a NDFE external record. This is a base class for custom types, such as an Android application.
+    /// Implements a NDEF external record. This is a base class for custom types, such as an Android application.
     /// </summary>
     public abstract class NdefExternalRecord : NdefRecord
     {
@@ -31,14 +31,14 @@ namespace DallaRia.Nfc.Ndef
                 throw new ArgumentException(Strings.IdentifierRequired);
             }
 
-            var id = Encoding.ASCII.GetString(type);
+            var externalType = Encoding.ASCII.GetString(type);
 
-            if (id == NdefAndroidApplicationRecord.AndroidPackageType)
+            if (externalType == NdefAndroidApplicationRecord.AndroidPackageType)
             {
                 return new NdefAndroidApplicationRecord(payload);
             }
 
-            throw new NotSupportedException(string.Format(Strings.ExternalTypeNotSupported, id));
+            throw new NotSupportedException(string.Format(Strings.ExternalTypeNotSupported, externalType));
         }
 
         internal override byte[] EncodeBytes()

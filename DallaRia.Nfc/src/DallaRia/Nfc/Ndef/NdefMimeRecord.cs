@@ -14,7 +14,7 @@ namespace DallaRia.Nfc.Ndef
     public class NdefMimeRecord : NdefRecord
     {
         /// <summary>
-        /// Gets the memime type format.
+        /// Gets the MIME type format.
         /// </summary>
         public override TypeNameFormat Tnf => TypeNameFormat.MimeMedia;
 
@@ -85,9 +85,9 @@ namespace DallaRia.Nfc.Ndef
         /// <returns>A hash code for the current <see cref="object" />.</returns>
         public override int GetHashCode()
         {
-            var hash = EncodeBytes();
+            var bytes = EncodeBytes();
 
-            return hash == null ? base.GetHashCode() : StructuralComparisons.StructuralEqualityComparer.GetHashCode(hash);
+            return bytes == null ? base.GetHashCode() : StructuralComparisons.StructuralEqualityComparer.GetHashCode(bytes);
         }
 
         /// <summary>Returns a <see cref="string" /> that represents this instance.</summary>

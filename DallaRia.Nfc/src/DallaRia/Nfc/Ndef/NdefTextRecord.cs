@@ -89,7 +89,7 @@ namespace DallaRia.Nfc.Ndef
         /// "T" is the NFC Forum well-known type name for Text records.
         /// </summary>
         internal NdefTextRecord(byte[] payload)
-            : base("T")
+            : base(WellKnownTypes.TextType)
         {
             int languageCodeLength;
             int offset;
@@ -214,9 +214,9 @@ namespace DallaRia.Nfc.Ndef
         /// </returns>
         public override int GetHashCode()
         {
-            var hash = EncodeBytes();
+            var bytes = EncodeBytes();
 
-            return hash == null ? base.GetHashCode() : StructuralComparisons.StructuralEqualityComparer.GetHashCode(hash);
+            return bytes == null ? base.GetHashCode() : StructuralComparisons.StructuralEqualityComparer.GetHashCode(bytes);
         }
 
         /// <summary>

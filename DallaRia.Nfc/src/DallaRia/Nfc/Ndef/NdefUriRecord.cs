@@ -66,7 +66,6 @@ namespace DallaRia.Nfc.Ndef
             List<byte> bytes;
             int i;
             int prefixIndex = 0;
-            byte[] payload;
             string uriString = Uri.ToString();
             // The search starts at 1 so that index 0, the empty prefix, is the fallback when
             // nothing matches. The first matching entry wins, so earlier table entries take
@@ -83,9 +82,7 @@ namespace DallaRia.Nfc.Ndef
 
             bytes = new List<byte>(36);
             bytes.Add((byte)prefixIndex);
-            var str = uriString.Substring(uriPrefixes[prefixIndex].Length);
-            payload = Encoding.UTF8.GetBytes(str);
-            bytes.AddRange(payload);
+            bytes.AddRange(Encoding.UTF8.GetBytes(uriString.Substring(uriPrefixes[prefixIndex].Length)));
             // Encoding also overwrites Payload, so Equals, GetHashCode and ToBytes-style calls all
             // refresh it.
             Payload = bytes.ToArray();
@@ -104,13 +101,13 @@ namespace DallaRia.Nfc.Ndef
 
         public override int GetHashCode()
         {
-            var payload = EncodeBytes();
-            if (payload == null)
+            var bytes = EncodeBytes();
+            if (bytes == null)
                 return base.GetHashCode();
             unchecked
             {
                 int hash = 17;
-                foreach (var b in payload)
+                foreach (var b in bytes)
                     hash = hash * 31 + b;
                 return hash;
             }

@@ -35,8 +35,8 @@ namespace DallaRia.Nfc.Ndef
                 throw new ArgumentException();
             if (type.Length == 0)
                 throw new ArgumentException();
-            var str = Encoding.ASCII.GetString(type);
-            switch (str)
+            var typeName = Encoding.ASCII.GetString(type);
+            switch (typeName)
             {
                 case NdefWellKnownRecord.WellKnownTypes.UriType:
                     return NdefUriRecord.ParsePayload(payload);
@@ -45,7 +45,7 @@ namespace DallaRia.Nfc.Ndef
                     return new NdefTextRecord(payload);
 
                 default:
-                    throw new NotSupportedException(string.Format("Ndef record type '{0}' not supported", str));
+                    throw new NotSupportedException(string.Format("Ndef record type '{0}' not supported", typeName));
             }
         }
 
