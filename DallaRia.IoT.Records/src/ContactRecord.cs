@@ -158,8 +158,8 @@ namespace DallaRia.IoT.Records
         {
             get
             {
-                var x = _data.Phones.GetFirstChoice(vCardPhoneTypes.Home);
-                return x?.FullNumber;
+                var phone = _data.Phones.GetFirstChoice(vCardPhoneTypes.Home);
+                return phone?.FullNumber;
             }
 
             set
@@ -167,9 +167,9 @@ namespace DallaRia.IoT.Records
                 // Only entries whose PhoneType equals Home exactly are removed. An entry with any
                 // other value stays, and GetFirstChoice may still pick it. The other phone setters
                 // follow the same rule for their own type.
-                foreach (var men in _data.Phones.ToList())
-                    if (men.PhoneType == vCardPhoneTypes.Home)
-                        _data.Phones.Remove(men);
+                foreach (var phone in _data.Phones.ToList())
+                    if (phone.PhoneType == vCardPhoneTypes.Home)
+                        _data.Phones.Remove(phone);
 
                 _data.Phones.Add(new vCardPhone(value, vCardPhoneTypes.Home));
             }
@@ -179,15 +179,15 @@ namespace DallaRia.IoT.Records
         {
             get
             {
-                var x = _data.Phones.GetFirstChoice(vCardPhoneTypes.Cell);
-                return x?.FullNumber;
+                var phone = _data.Phones.GetFirstChoice(vCardPhoneTypes.Cell);
+                return phone?.FullNumber;
             }
 
             set
             {
-                foreach (var men in _data.Phones.ToList())
-                    if (men.PhoneType == vCardPhoneTypes.Cell)
-                        _data.Phones.Remove(men);
+                foreach (var phone in _data.Phones.ToList())
+                    if (phone.PhoneType == vCardPhoneTypes.Cell)
+                        _data.Phones.Remove(phone);
 
                 _data.Phones.Add(new vCardPhone(value, vCardPhoneTypes.Cell));
             }
@@ -197,15 +197,15 @@ namespace DallaRia.IoT.Records
         {
             get
             {
-                var x = _data.Phones.GetFirstChoice(vCardPhoneTypes.Work);
-                return x?.FullNumber;
+                var phone = _data.Phones.GetFirstChoice(vCardPhoneTypes.Work);
+                return phone?.FullNumber;
             }
 
             set
             {
-                foreach (var men in _data.Phones.ToList())
-                    if (men.PhoneType == vCardPhoneTypes.Work)
-                        _data.Phones.Remove(men);
+                foreach (var phone in _data.Phones.ToList())
+                    if (phone.PhoneType == vCardPhoneTypes.Work)
+                        _data.Phones.Remove(phone);
 
                 _data.Phones.Add(new vCardPhone(value, vCardPhoneTypes.Work));
             }
@@ -215,15 +215,15 @@ namespace DallaRia.IoT.Records
         {
             get
             {
-                var x = _data.Phones.GetFirstChoice(vCardPhoneTypes.Voice);
-                return x?.FullNumber;
+                var phone = _data.Phones.GetFirstChoice(vCardPhoneTypes.Voice);
+                return phone?.FullNumber;
             }
 
             set
             {
-                foreach (var men in _data.Phones.ToList())
-                    if (men.PhoneType == vCardPhoneTypes.Voice)
-                        _data.Phones.Remove(men);
+                foreach (var phone in _data.Phones.ToList())
+                    if (phone.PhoneType == vCardPhoneTypes.Voice)
+                        _data.Phones.Remove(phone);
 
                 _data.Phones.Add(new vCardPhone(value, vCardPhoneTypes.Voice));
             }
@@ -233,15 +233,15 @@ namespace DallaRia.IoT.Records
         {
             get
             {
-                var x = _data.Phones.GetFirstChoice(vCardPhoneTypes.Fax);
-                return x?.FullNumber;
+                var phone = _data.Phones.GetFirstChoice(vCardPhoneTypes.Fax);
+                return phone?.FullNumber;
             }
 
             set
             {
-                foreach (var men in _data.Phones.ToList())
-                    if (men.PhoneType == vCardPhoneTypes.Fax)
-                        _data.Phones.Remove(men);
+                foreach (var phone in _data.Phones.ToList())
+                    if (phone.PhoneType == vCardPhoneTypes.Fax)
+                        _data.Phones.Remove(phone);
 
                 _data.Phones.Add(new vCardPhone(value, vCardPhoneTypes.Fax));
             }
@@ -256,9 +256,9 @@ namespace DallaRia.IoT.Records
             }
             set
             {
-                foreach (var men in _data.Websites.ToList())
-                    if (men.WebsiteType == vCardWebsiteTypes.Personal)
-                        _data.Websites.Remove(men);
+                foreach (var website in _data.Websites.ToList())
+                    if (website.WebsiteType == vCardWebsiteTypes.Personal)
+                        _data.Websites.Remove(website);
 
                 _data.Websites.Add(new vCardWebsite(value, vCardWebsiteTypes.Personal));
             }
@@ -275,9 +275,9 @@ namespace DallaRia.IoT.Records
             {
                 // Walks backwards so that RemoveAt does not shift the indexes still to be visited.
                 // This has the same effect as the ToList copy used in the other setters.
-                for (var men = _data.Websites.Count - 1; men >= 0; men -= 1)
-                    if (_data.Websites[men].WebsiteType == vCardWebsiteTypes.Work)
-                        _data.Websites.RemoveAt(men);
+                for (var i = _data.Websites.Count - 1; i >= 0; i -= 1)
+                    if (_data.Websites[i].WebsiteType == vCardWebsiteTypes.Work)
+                        _data.Websites.RemoveAt(i);
 
                 _data.Websites.Add(new vCardWebsite(value, vCardWebsiteTypes.Work));
             }
