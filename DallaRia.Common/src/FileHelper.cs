@@ -54,23 +54,21 @@ namespace DallaRia.Common
 		/// </summary>
 		public static string ReadAllTextZip(string path)
 		{
-			var geth = path + ".tmp";
+			var tmp = path + ".tmp";
 
 			using (var archive = ZipFile.Open(path, ZipArchiveMode.Read))
 			{
-				var d = GetDirectoryName(path);
-
 				archive.GetEntry("text")
-						.ExtractToFile(geth);
+						.ExtractToFile(tmp);
             }
 
-			if (File.Exists(geth))
+			if (File.Exists(tmp))
 			{
-				string teht = File.ReadAllText(geth);
+				string text = File.ReadAllText(tmp);
 
-				File.Delete(geth);
+				File.Delete(tmp);
 
-				return teht;
+				return text;
 			}
 
 			return null;
@@ -83,14 +81,14 @@ namespace DallaRia.Common
 		/// </summary>
 		public static string AppendToFileName(string fileName, string text)
 		{
-			int ldn = fileName.LastIndexOf('.');
+			int lastDot = fileName.LastIndexOf('.');
 
-			if (ldn < 0)
+			if (lastDot < 0)
 			{
 				throw new ArgumentOutOfRangeException($"Invalid fileName: {fileName}");
 			}
 
-			return string.Concat(fileName.Substring(0, ldn), text, fileName.Substring(ldn));
+			return string.Concat(fileName.Substring(0, lastDot), text, fileName.Substring(lastDot));
 		}
 	}//FileHelper
 }//DallaRia

@@ -33,11 +33,9 @@ namespace DallaRia.Common
 		/// </summary>
 		public static IntPtr LoadLibraryFromResource(Assembly ass, string resourceName, string fileName)
 		{
-			string fileToDelete = fileName;
-
 			// A file left hidden by an earlier call would make WriteAllBytes throw, so it is
 			// deleted first. The delete throws while the file is still loaded as a module.
-			FileHelper.ForceDeleteFile(fileToDelete);
+			FileHelper.ForceDeleteFile(fileName);
 
 			byte[] data = null;
 
@@ -60,14 +58,14 @@ namespace DallaRia.Common
 			File.SetAttributes(fileName, FileAttributes.Hidden);
 
 			// A zero handle means the load failed. In that case the hidden file stays on disk.
-			var intPtr = LoadLibrary(fileName);
+			var handle = LoadLibrary(fileName);
 
-			if (intPtr == IntPtr.Zero)
+			if (handle == IntPtr.Zero)
 			{
 				throw new InvalidOperationException(string.Format(Resources.INTEROP_UNABLE_LOAD_LIBRARY, fileName));
 			}
 
-			return intPtr;
+			return handle;
 		}
 
 

@@ -52,11 +52,11 @@ namespace DallaRia.Common
 
 		public static string ToBitString(this byte data)
 		{
-			byte[] i = new byte[1];
+			byte[] bytes = new byte[1];
 			
-			i[0] = data;
+			bytes[0] = data;
 			
-			return i.ToBitString();
+			return bytes.ToBitString();
 		}
 
 

@@ -27,7 +27,7 @@ namespace DallaRia.Common.Web {
             return false;
         }
 
-        private static HttpClient _createClient(string userAgent = null) {
+        private static HttpClient CreateClient(string userAgent = null) {
             var client = new HttpClient();
             if (string.IsNullOrWhiteSpace(userAgent)) userAgent = string.Format(@"{0} {1}/{2}", AssemblyHelper.GetCompany(), AssemblyHelper.GetProduct(), AssemblyHelper.GetVersionString());
             // The header must parse as product tokens. The default takes the form "Company
@@ -44,7 +44,7 @@ namespace DallaRia.Common.Web {
             // The token covers the whole GetAsync, including buffering the body. A timeout throws
             // instead of returning null.
             using (var cts = new CancellationTokenSource(timeout))
-            using (var client = _createClient(userAgent)) {
+            using (var client = CreateClient(userAgent)) {
                 var response = await client.GetAsync(url, cts.Token).ConfigureAwait(false);
                 if (!response.IsSuccessStatusCode) return null;
                 return await response.Content.ReadAsStringAsync().ConfigureAwait(false);
@@ -56,7 +56,7 @@ namespace DallaRia.Common.Web {
         #region HttpRequestAsync
 
         public static void HttpRequestAsync(HttpRequestMessage request, string userAgent=null) {
-            var client = _createClient(userAgent);
+            var client = CreateClient(userAgent);
             // The client is disposed only after the send completes, so it cannot sit in a using
             // block. The caller sees neither the response nor any error.
             client.SendAsync(request).ContinueWith((t) => { client.Dispose(); var r = t.Result; });
@@ -117,7 +117,7 @@ namespace DallaRia.Common.Web {
 
         public static bool CanConnect(string url, TimeSpan timeout) {
             try {
-                using (var client = _createClient()) {
+                using (var client = CreateClient()) {
                     client.Timeout = timeout;
                     var request = client.GetAsync(url, HttpCompletionOption.ResponseHeadersRead);
                     // If the wait runs out, Result keeps blocking until client.Timeout cancels the
