@@ -88,8 +88,7 @@ internal sealed class CardReaderCommands
 	public static byte[] ControlCommand(SCardReader reader, CommandApdu apdu)
 	{
 		// A 256-byte receive buffer; the returned array is whatever Control leaves in resultBuf.
-		byte[] buffer = new byte[0x100];
-		byte[] resultBuf = buffer;
+		byte[] resultBuf = new byte[0x100];
 
 		SCardError error = reader.Control(ControlCode, apdu.ToArray(), ref resultBuf);
 		if (error != SCardError.Success)
