@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 
 internal static class CardCommands
 {
-    public static string ReadAsciiName(SCardReader reader)
+    public static string ReadFirmware(SCardReader reader)
     {
         CommandApdu command = new CommandApdu((IsoCase)Bits.oy(2), reader.ActiveProtocol);
         command.CLA = (byte)Bits.oy(63);
@@ -42,7 +42,7 @@ internal static class CardCommands
         return TransmitResponseBody(reader, command);
     }
 
-    public static byte ReadDataByte(SCardReader reader, byte address)
+    public static byte SendPiccOperatingParameter(SCardReader reader, byte value)
     {
         CommandApdu command = new CommandApdu((IsoCase)Bits.oy(1), reader.ActiveProtocol);
         command.CLA = (byte)Bits.oy(63);
@@ -51,15 +51,15 @@ internal static class CardCommands
         command.P2 = (byte)Bits.oy(52);
         command.Le = Bits.oy(2);
         byte[] data = new byte[Bits.oy(2)];
-        // Only the first data byte carries the address. Any further bytes of the new array are
+        // Only the first data byte carries the value. Any further bytes of the new array are
         // sent as zero.
-        data[Bits.oy(0)] = address;
+        data[Bits.oy(0)] = value;
         command.Data = data;
         // Only the first payload byte is kept, and an empty payload throws here.
         return TransmitResponseBody(reader, command)[Bits.oy(0)];
     }
 
-    public static byte ReadStatusByte(SCardReader reader, byte address)
+    public static byte SendPiccPolling(SCardReader reader, byte value)
     {
         CommandApdu command = new CommandApdu((IsoCase)Bits.oy(1), reader.ActiveProtocol);
         command.CLA = (byte)Bits.oy(63);
@@ -68,12 +68,12 @@ internal static class CardCommands
         command.P2 = (byte)Bits.oy(55);
         command.Le = Bits.oy(2);
         byte[] data = new byte[Bits.oy(2)];
-        data[Bits.oy(0)] = address;
+        data[Bits.oy(0)] = value;
         command.Data = data;
         return TransmitResponseBody(reader, command)[Bits.oy(0)];
     }
 
-    public static byte ReadCounterByte(SCardReader reader, byte address)
+    public static byte SendLedBuzzerBehavior(SCardReader reader, byte value)
     {
         CommandApdu command = new CommandApdu((IsoCase)Bits.oy(1), reader.ActiveProtocol);
         command.CLA = (byte)Bits.oy(63);
@@ -82,7 +82,7 @@ internal static class CardCommands
         command.P2 = (byte)Bits.oy(53);
         command.Le = Bits.oy(2);
         byte[] data = new byte[Bits.oy(2)];
-        data[Bits.oy(0)] = address;
+        data[Bits.oy(0)] = value;
         command.Data = data;
         return TransmitResponseBody(reader, command)[Bits.oy(0)];
     }
@@ -93,7 +93,7 @@ internal static class CardCommands
         command.CLA = (byte)Bits.oy(63);
         command.Instruction = (InstructionCode)Bits.oy(0);
         command.P1 = (byte)Bits.oy(0);
-        // This uses the same P2 as ReadCounterByte but sends no address byte.
+        // This uses the same P2 as SendLedBuzzerBehavior but sends no value byte.
         command.P2 = (byte)Bits.oy(53);
         command.Data = new byte[Bits.oy(0)];
         return TransmitResponseBody(reader, command)[Bits.oy(0)];

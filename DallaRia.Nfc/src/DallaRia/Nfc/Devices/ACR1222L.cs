@@ -38,7 +38,7 @@ namespace DallaRia.Nfc.Devices
         {
             RunUsingDirectConnection(() =>
             {
-                Firmware = CardCommands.ReadAsciiName(Reader);
+                Firmware = CardCommands.ReadFirmware(Reader);
                 FirmwareVersion = CardCommands.ParseVersion(Firmware);
             });
         }
@@ -77,7 +77,7 @@ namespace DallaRia.Nfc.Devices
         {
             void SendPiccOperatingParameter()
             {
-                PiccOperatingParameter = (PiccOperatingParameters)CardCommands.ReadDataByte(
+                PiccOperatingParameter = (PiccOperatingParameters)CardCommands.SendPiccOperatingParameter(
                     Reader, (byte)piccOperatingParameter);
             }
             RunUsingDirectConnection(SendPiccOperatingParameter);
@@ -132,7 +132,7 @@ namespace DallaRia.Nfc.Devices
         {
             void SendLedBuzzerBehavior()
             {
-                LedBuzzerBehavior = (LedBuzzerBehaviors)CardCommands.ReadCounterByte(
+                LedBuzzerBehavior = (LedBuzzerBehaviors)CardCommands.SendLedBuzzerBehavior(
                     Reader, (byte)ledBuzzerBehavior);
             }
             RunUsingDirectConnection(SendLedBuzzerBehavior);

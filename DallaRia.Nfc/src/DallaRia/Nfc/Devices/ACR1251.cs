@@ -143,7 +143,7 @@ namespace DallaRia.Nfc.Devices
         {
             RunUsingDirectConnection(() =>
             {
-                Firmware = CardCommands.ReadAsciiName(Reader);
+                Firmware = CardCommands.ReadFirmware(Reader);
                 // The version is parsed from the name read just above, so these two assignments
                 // must stay in this order.
                 FirmwareVersion = CardCommands.ParseVersion(Firmware);
@@ -173,7 +173,7 @@ namespace DallaRia.Nfc.Devices
             {
                 // The property keeps the byte this call returns, not the requested value, so it
                 // holds what the reader reported.
-                LedBuzzerBehavior = (LedBuzzerBehaviors)CardCommands.ReadCounterByte(Reader, (byte)ledBuzzerBehavior);
+                LedBuzzerBehavior = (LedBuzzerBehaviors)CardCommands.SendLedBuzzerBehavior(Reader, (byte)ledBuzzerBehavior);
             });
         }
 
@@ -213,7 +213,7 @@ namespace DallaRia.Nfc.Devices
                 // As with the LED setting, the stored value is the returned byte rather than the
                 // argument.
                 PiccOperatingParameter =
-                    (PiccOperatingParameters)CardCommands.ReadDataByte(
+                    (PiccOperatingParameters)CardCommands.SendPiccOperatingParameter(
                                                 Reader,
                                                 (byte)piccOperatingParameter);
             });
@@ -236,7 +236,7 @@ namespace DallaRia.Nfc.Devices
             {
                 // The stored value is the returned byte, so interval bits reported by the reader
                 // replace the requested ones.
-                PiccPolling = (PiccPollings)CardCommands.ReadStatusByte(Reader, (byte)piccPolling);
+                PiccPolling = (PiccPollings)CardCommands.SendPiccPolling(Reader, (byte)piccPolling);
             });
         }
 

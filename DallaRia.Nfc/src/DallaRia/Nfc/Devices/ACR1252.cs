@@ -62,7 +62,7 @@ namespace DallaRia.Nfc.Devices
         {
             RunUsingDirectConnection(() =>
             {
-                Firmware = CardCommands.ReadAsciiName(Reader);
+                Firmware = CardCommands.ReadFirmware(Reader);
 
                 FirmwareVersion = CardCommands.ParseVersion(Firmware);
             });
@@ -112,7 +112,7 @@ namespace DallaRia.Nfc.Devices
         {
             RunUsingDirectConnection(() =>
             {
-                PiccOperatingParameter = (PiccOperatingParameters)CardCommands.ReadDataByte(Reader, (byte)piccOperatingParameter);
+                PiccOperatingParameter = (PiccOperatingParameters)CardCommands.SendPiccOperatingParameter(Reader, (byte)piccOperatingParameter);
             });
         }
 
@@ -186,7 +186,7 @@ namespace DallaRia.Nfc.Devices
         {
             RunUsingDirectConnection(() =>
             {
-                PiccPolling = (PiccPollings)CardCommands.ReadStatusByte(Reader, (byte)piccPolling);
+                PiccPolling = (PiccPollings)CardCommands.SendPiccPolling(Reader, (byte)piccPolling);
             });
         }
 
@@ -248,7 +248,7 @@ namespace DallaRia.Nfc.Devices
         {
             RunUsingDirectConnection(() =>
             {
-                LedBuzzerBehavior = (LedBuzzerBehaviors)CardCommands.ReadCounterByte(Reader, (byte)ledBuzzerBehavior);
+                LedBuzzerBehavior = (LedBuzzerBehaviors)CardCommands.SendLedBuzzerBehavior(Reader, (byte)ledBuzzerBehavior);
             });
         }
 

@@ -228,7 +228,7 @@ namespace DallaRia.Nfc.Devices
 
 		private void ReadFirmwareCore()
 		{
-			Firmware = CardCommands.ReadAsciiName(Reader);
+			Firmware = CardCommands.ReadFirmware(Reader);
 			FirmwareVersion = CardCommands.ParseVersion(Firmware);
 		}
 
@@ -274,7 +274,7 @@ namespace DallaRia.Nfc.Devices
 			/// </summary>
 			internal void SendPiccOperatingParameter()
 			{
-				Reader.PiccOperatingParameter = (PiccOperatingParameters)CardCommands.ReadDataByte(Reader.Reader, (byte)OperatingParameter);
+				Reader.PiccOperatingParameter = (PiccOperatingParameters)CardCommands.SendPiccOperatingParameter(Reader.Reader, (byte)OperatingParameter);
 			}
 		}
 
@@ -286,7 +286,7 @@ namespace DallaRia.Nfc.Devices
 
 			internal void SendPiccPolling()
 			{
-				Reader.PiccPolling = (PiccPollings)CardCommands.ReadStatusByte(Reader.Reader, (byte)Polling);
+				Reader.PiccPolling = (PiccPollings)CardCommands.SendPiccPolling(Reader.Reader, (byte)Polling);
 			}
 		}
 
@@ -298,7 +298,7 @@ namespace DallaRia.Nfc.Devices
 
 			internal void SendLedBuzzerBehavior()
 			{
-				Reader.LedBuzzerBehavior = (LedBuzzerBehaviors)CardCommands.ReadCounterByte(Reader.Reader, (byte)Behavior);
+				Reader.LedBuzzerBehavior = (LedBuzzerBehaviors)CardCommands.SendLedBuzzerBehavior(Reader.Reader, (byte)Behavior);
 			}
 		}
 
